@@ -1,0 +1,16 @@
+namespace ConfigR.Common.Constants
+{
+    public enum ESecurityStatus
+    {
+        /// <summary>
+        /// Values 0 to 2 are states; 3 to 6 are commands written to the security characteristic.
+        /// </summary>
+        NoSecurity = 0,
+        AuthorizationRequired = 1,
+        Authorized = 2,
+        IvWrite = 3,
+        Authorize = 4,
+        SetAuthorizationRequired = 5,
+        SetAuthorizationNotRequired = 6
+    }
+}

@@ -1,0 +1,11 @@
+namespace ConfigR.Common.DependancyService
+{
+    /// <summary>
+    /// Platform hardware check.
+    /// </summary>
+    public interface IDeviceConfiguration
+    {
+
+        bool HasTorch();
+    }
+}

@@ -1,0 +1,12 @@
+using Microsoft.Identity.Client;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ConfigR.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AccountPage : ContentPage
+    {
+    }
+}
