@@ -11,7 +11,7 @@ using Rg.Plugins.Popup.Services;
 using ConfigR.Common;
 using ConfigR.Model;
 using ConfigR.Services;
-using ConfigR.View;
+using ConfigR.Views;
 
 using Plugin.BLE.Abstractions.Contracts;
 using Prism.Ioc;
@@ -98,7 +98,7 @@ namespace ConfigR
             await SignOutUser();
         }
 
-        private async Task SignOutUser()
+        public async Task SignOutUser()
         {
             // Both status paths can fire. This flag makes a second call return while a sign-out is
             // already running.

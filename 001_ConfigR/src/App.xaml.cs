@@ -6,9 +6,9 @@ using MobileControls.Common.DependancyService;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Prism;
-using Forms = Xamarin.Forms.Forms;
 using Prism.Ioc;
 using Prism.Navigation;
+using Prism.Plugin.Popups;
 using ConfigR.Views;
 using ConfigR.ViewModels;
 using ConfigR.Services;
@@ -25,11 +25,9 @@ using System.Threading.Tasks;
 using ConfigR.Configuration;
 using ConfigR.Model;
 using ConfigR.Interfaces;
-using ConfigR.Common.Util.BLETagManager;
 using Xamarin.Essentials;
 using System.Runtime.InteropServices.ComTypes;
 using Syncfusion.Licensing;
-using ConfigR.Models.Location;
 
 namespace ConfigR
 {
@@ -116,28 +114,6 @@ namespace ConfigR
             {
                 MobileControls.Common.Utils.Logger.LogException(ex, nameof(GetMinimumMobileAppVersion), typeof(App).ToString());
                 return null;
-            }
-        }
-
-        public void CheckUserStatus()
-        {
-            try
-            {
-                if (IsLoggedIn)
-                {
-                    if (_apiService == null)
-                    {
-                        _apiService = Container.Resolve<IAPIService>();
-                    }
-                    Task.Factory.StartNew(async () =>
-                    {
-                    }
-                );
-                }
-            }
-            catch (Exception exception)
-            {
-                MobileControls.Common.Utils.Logger.LogException(exception, nameof(CheckUserStatus), typeof(App).ToString());
             }
         }
 
@@ -372,6 +348,96 @@ namespace ConfigR
                 MobileControls.Common.Utils.Logger.LogException(ex, nameof(UnsubscribeFromMessageCenterMessages), typeof(App).ToString());
             }
         }
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            LoadConfiguration(containerRegistry);
+
+            // Services. Connection state, tokens and the built message lists are shared by all
+            // pages; ProductFaults reads the user's role when built, so each page gets a new one.
+            containerRegistry.RegisterSingleton<IAuthenticationService, AuthenticationService>();
+            containerRegistry.RegisterSingleton<IAPIService, APIService>();
+            containerRegistry.RegisterSingleton<IAESService, AESService>();
+            containerRegistry.RegisterSingleton<IClient, Client>();
+            containerRegistry.RegisterSingleton<IGuestClient, GuestClient>();
+            containerRegistry.RegisterSingleton<BLEService>();
+            containerRegistry.RegisterSingleton<Common.Constants.DialogMessages>();
+            containerRegistry.RegisterSingleton<Common.Constants.ContextMessages>();
+            containerRegistry.Register<Common.Constants.ProductFaults>();
+
+            // Popup pages are opened and closed through the navigation service.
+            containerRegistry.RegisterPopupNavigationService();
+
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<LoadingPage, LoadingPageViewModel>();
+            containerRegistry.RegisterForNavigation<UpdateAppPage, UpdateAppPageViewModel>();
+            containerRegistry.RegisterForNavigation<LoginSignupPage, LoginSignupPageViewModel>();
+            containerRegistry.RegisterForNavigation<InfoCardPage, InfoCardPageViewModel>();
+            containerRegistry.RegisterForNavigation<MainTabbedPage, MainTabbedPageViewModel>();
+            containerRegistry.RegisterForNavigation<ControlPage, ControlPageViewModel>();
+            containerRegistry.RegisterForNavigation<ProductsPage, ProductsPageViewModel>();
+            containerRegistry.RegisterForNavigation<ProfilesPage, ProfilesPageViewModel>();
+            containerRegistry.RegisterForNavigation<AccountPage, AccountPageViewModel>();
+            containerRegistry.RegisterForNavigation<SelectProfilePage, SelectProfilePageViewModel>();
+            containerRegistry.RegisterForNavigation<AddProfileNamePage, AddProfileNamePageViewModel>();
+
+            // Account
+            containerRegistry.RegisterForNavigation<EditProfilePage, EditProfilePageViewModel>();
+            containerRegistry.RegisterForNavigation<InfoPage, InfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<PrivacyAndTermsPage, PrivacyAndTermsPageViewModel>();
+            containerRegistry.RegisterForNavigation<LoggingPreferencePage, LoggingPreferencePageViewModel>();
+            containerRegistry.RegisterForNavigation<DialogCountryPicker, DialogCountryPickerViewModel>();
+            containerRegistry.RegisterForNavigation<DialogDeleteAccount, DialogDeleteAccountViewModel>();
+            containerRegistry.RegisterForNavigation<DialogMessageTerms, DialogMessageTermsViewModel>();
+
+            // Adding, claiming and linking products
+            containerRegistry.RegisterForNavigation<AddProductScanPage, AddProductVerifyPageViewModel>();
+            containerRegistry.RegisterForNavigation<AddProductManualPage, AddProductVerifyPageViewModel>();
+            containerRegistry.RegisterForNavigation<ScanQRCodePage, ScanQRCodePageViewModel>();
+            containerRegistry.RegisterForNavigation<AddProductNamePage, AddProductNamePageViewModel>();
+            containerRegistry.RegisterForNavigation<AddProductBLEPage, AddProductBLEViewModel>();
+            containerRegistry.RegisterForNavigation<LinkProductBLEPage, LinkProductBLEViewModel>();
+            containerRegistry.RegisterForNavigation<LinkToProductPage, LinkToProductPageViewModel>();
+            containerRegistry.RegisterForNavigation<PowerRatingPage, PowerRatingViewModel>();
+            containerRegistry.RegisterForNavigation<ProductAlreadyClaimedPage, ProductAlreadyClaimedPageViewModel>();
+            containerRegistry.RegisterForNavigation<TransferOwnershipPage, TransferOwnershipPageViewModel>();
+            containerRegistry.RegisterForNavigation<SelectProductPage, SelectProductPageViewModel>();
+            containerRegistry.RegisterForNavigation<ProductDetailsPage, ProductDetailsPageViewModel>();
+            containerRegistry.RegisterForNavigation<SuccessPage, SuccessPageViewModel>();
+            containerRegistry.RegisterForNavigation<DialogConnectToApplianceBLE, DialogConnectToApplianceBLEViewModel>();
+            containerRegistry.RegisterForNavigation<DialogContextVerify, DialogContextVerifyViewModel>();
+            containerRegistry.RegisterForNavigation<DialogProductInfo, DialogProductInfoViewModel>();
+
+            // Product configuration and settings
+            containerRegistry.RegisterForNavigation<ProductConfigurationPage, ProductConfigurationPageViewModel>();
+            containerRegistry.RegisterForNavigation<LockSettingsPage, LockSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<GeneralSettingsPage, GeneralSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<ProductModePage, ProductModePageViewModel>();
+            containerRegistry.RegisterForNavigation<ProductModeInfoPage, ProductModeInfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<BoostSettingsPage, BoostSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<BoostInfoPage, BoostInfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdvancedSettingsPage, AdvancedSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdvanceInfoPage, AdvanceInfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<AdaptiveStartInfoPage, AdaptiveStartInfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<ChargeSettingsInfoPage, ChargeSettingsInfoPageViewModel>();
+            containerRegistry.RegisterForNavigation<SetTemperaturePage, SetTemperaturePageViewModel>();
+            containerRegistry.RegisterForNavigation<DialogFailedWriteParameters, DialogFailedWriteParametersViewModel>();
+
+            // Schedules
+            containerRegistry.RegisterForNavigation<ScheduleSettingsPage, ScheduleSettingsPageViewModel>();
+            containerRegistry.RegisterForNavigation<ScheduleDetailsPage, ScheduleDetailsPageViewModel>();
+            containerRegistry.RegisterForNavigation<AddEditSchedulePeriodPage, AddEditSchedulePeriodPageViewModel>();
+            containerRegistry.RegisterForNavigation<DialogCopyToDay, DialogCopyToDayViewModel>();
+            containerRegistry.RegisterForNavigation<PeriodDetailsPage, PeriodDetailsPageViewModel>();
+            containerRegistry.RegisterForNavigation<AddEditScheduleChargePeriodPage, AddEditSchedulePeriodPageViewModel>();
+
+            // Firmware, faults and support
+            containerRegistry.RegisterForNavigation<DialogUpdateFirmware, DialogUpdateFirmwareViewModel>();
+            containerRegistry.RegisterForNavigation<DialogNewFirmwarePage, DialogNewFirmwareViewModel>();
+            containerRegistry.RegisterForNavigation<ErrorDetailsPage, ErrorDetailsPageViewModel>();
+            containerRegistry.RegisterForNavigation<DiagnosticReportPage, DiagnosticReportPageViewModel>();
+            containerRegistry.RegisterForNavigation<SupportPage, SupportPageViewModel>();
+        }
+
         private void LoadConfiguration(IContainerRegistry containerRegistry)
         {
             var assembly = Assembly.GetAssembly(typeof(IConfiguration));

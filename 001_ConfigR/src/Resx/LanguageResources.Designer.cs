@@ -7756,5 +7756,23 @@ namespace ConfigR.Resx {
                 return ResourceManager.GetString("ZeroH", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to °C.
+        /// </summary>
+        internal static string DegreesCelsiusSymbol {
+            get {
+                return ResourceManager.GetString("DegreesCelsiusSymbol", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to °F.
+        /// </summary>
+        internal static string DegreesFahrenheitSymbol {
+            get {
+                return ResourceManager.GetString("DegreesFahrenheitSymbol", resourceCulture);
+            }
+        }
     }
 }

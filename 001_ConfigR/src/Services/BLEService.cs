@@ -1,6 +1,5 @@
 using ConfigR.Common.Constants;
 using ConfigR.Common.DependancyService;
-using ConfigR.Common.Parsers;
 using ConfigR.Common.Util;
 using ConfigR.Interfaces;
 using ConfigR.Model;

@@ -245,12 +245,12 @@ namespace ConfigR.ViewModels
 
                     if (value < Min)
                     {
-                        value = Min;
+                        value = (short)Min;
                     }
 
                     if (value > Max)
                     {
-                        value = Max;
+                        value = (short)Max;
                     }
 
                     Value = value;

@@ -8,7 +8,6 @@ using MobileControls.Common.Utils;
 using MobileControls.Model.ControlModels;
 using MobileControls.Models;
 using Prism.Navigation;
-using ConfigR.Appliances;
 using ConfigR.Common.Constants;
 using ConfigR.Interfaces;
 using ConfigR.Model;

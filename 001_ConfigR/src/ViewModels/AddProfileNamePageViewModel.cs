@@ -5,7 +5,6 @@ using System.Windows.Input;
 using ConfigR.Common.Constants;
 using ConfigR.Model.BluetoothParameters;
 using ConfigR.Common.DependancyService;
-using ConfigR.Extensions;
 using ConfigR.Interfaces;
 using ConfigR.Model;
 using Xamarin.Essentials;

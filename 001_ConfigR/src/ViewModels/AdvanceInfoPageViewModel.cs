@@ -1,7 +1,4 @@
 namespace ConfigR.ViewModels {
-    using ConfigR.Common.Utils.Data;
-    using ConfigR.Components.Interfaces;
-    using ConfigR.Components.Services;
     using ConfigR.Model;
     using ConfigR.Resx;
     using ConfigR.Common.Constants;
@@ -19,10 +16,7 @@ namespace ConfigR.ViewModels {
     using Xamarin.Forms;
     using Xamarin.Essentials;
     using Xamarin.Forms.Internals;
-    using ConfigR.Controls.StepSlider;
-    using ConfigR.Common.Service;
     using Acr.UserDialogs;
-    using ConfigR.Common.Models;
 
     /// <summary>
     /// View model for a page whose only action is going back; navigation guarding comes from the

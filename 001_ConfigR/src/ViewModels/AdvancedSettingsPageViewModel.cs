@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using ConfigR.Common;
-using ConfigR.Common.Utils;
-using ConfigR.Database.Repositories;
+using Constants = ConfigR.Common.Constants;
 using ConfigR.Model;
 using ConfigR.Model.BluetoothParameters;
 using ConfigR.Resx;
@@ -601,7 +600,7 @@ namespace ConfigR.ViewModels
 
                             if (IsApplianceControlled)
                             {
-                                algorithmMessage.TextCollection.Add(new Paragraph() { Text = string.Format(LanguageResources.ChargeAlgorithmDesc, LanguageResources.ControlledAppliance, Environment.NewLine) });
+                                algorithmMessage.TextCollection.Add(new Paragraph() { Text = string.Format(LanguageResources.ChargeAlgorithmDesc, LanguageResources.ControlledAppliance, System.Environment.NewLine) });
                             }
                             else
                             {
@@ -641,7 +640,7 @@ namespace ConfigR.ViewModels
 
                             if (IsApplianceControlled)
                             {
-                                algorithmMessageTemp.TextCollection.Add(new Paragraph() { Text = string.Format(LanguageResources.ChargeAlgorithmDesc, LanguageResources.ControlledAppliance, Environment.NewLine) });
+                                algorithmMessageTemp.TextCollection.Add(new Paragraph() { Text = string.Format(LanguageResources.ChargeAlgorithmDesc, LanguageResources.ControlledAppliance, System.Environment.NewLine) });
                             }
                             else
                             {

@@ -1,6 +1,4 @@
 namespace ConfigR.ViewModels {
-    using ConfigR.Components.Interfaces;
-    using ConfigR.Components.Services;
     using ConfigR.Controls;
     using ConfigR.Model;
     using ConfigR.Resx;
@@ -23,9 +21,6 @@ namespace ConfigR.ViewModels {
     using Xamarin.Forms;
     using Xamarin.Essentials;
     using Acr.UserDialogs;
-    using ConfigR.Common.Service;
-    using ConfigR.Common.Utils.Data;
-    using Mobile.Controls;
     /// <summary>
     /// Base for all page view models: shared navigation guard, error handling, toasts, dialogs and
     /// the environment overlay subscription.
@@ -210,10 +205,17 @@ namespace ConfigR.ViewModels {
         }
 
         /// <summary>
-        /// Shows a one-button dialog by navigating to the CommonDialog page; message must be
-        /// non-null.
+        /// The method's name and this view model's type name stand for method and page.
         /// </summary>
-        protected async Task ShowSimpleDialogMessage(DialogMessage message, bool showImage = true) {
+        public void HandleError(Exception ex, System.Reflection.MethodBase method = null, DialogMessage message = null) {
+            HandleError(ex, method?.Name ?? string.Empty, GetType().ToString(), message);
+        }
+
+        /// <summary>
+        /// Shows a one-button dialog by navigating to the CommonDialog page; message must be
+        /// non-null. showCancel adds a Cancel button after it.
+        /// </summary>
+        protected async Task ShowSimpleDialogMessage(DialogMessage message, bool showImage = true, bool showCancel = false) {
             var commonDialogConfig = new CommonDialogConfig(
                         message.Title,
                         message.Detail,
@@ -229,6 +231,9 @@ namespace ConfigR.ViewModels {
                 IsBold = message.Button1IsBold,
                 TextColor = Color.FromHex(message.Button1TextColor)
             });
+            if (showCancel) {
+                buttons.Add(new DialogButton { ButtonText = LanguageResources.Cancel });
+            }
             commonDialogConfig.Buttons = buttons;
             commonDialogConfig.CloseWhenBackgroundIsClicked = message.CloseWhenBackgroundIsClicked;
             var param = new NavigationParameters

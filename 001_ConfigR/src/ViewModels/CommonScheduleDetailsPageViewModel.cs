@@ -2,9 +2,7 @@
 
 using ConfigR.Common.Constants;
 using ConfigR.Controls;
-using ConfigR.Extensions;
 using ConfigR.Model;
-using ConfigR.Model.SpaceHeatingModes;
 using ConfigR.Services;
 using MobileControls.Common.Utils;
 using Prism.Navigation;

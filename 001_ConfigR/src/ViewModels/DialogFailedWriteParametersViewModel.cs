@@ -95,87 +95,87 @@ namespace ConfigR.ViewModels
                 {
                     case "00001002-0000-1000-8000-00805F9B34FB":   // Add the schedule thermostat id 
                         message = message + "• " + LanguageResources.ScheduleSettings; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "00001016-0000-1000-8000-00805F9B34FB":   // Add the Setback thermostat id 
                         message = message + "• " + LanguageResources.Setback;
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "00001007-0000-1000-8000-00805F9B34FB":   // Add the open window detection thermostat id 
                         message = message + "• " + LanguageResources.OpenWindowDetection;
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "00001008-0000-1000-8000-00805F9B34FB":    // Add the Adaptive Start thermostat id 
                         message = message + "• " + LanguageResources.AdaptiveStart; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "0000100C-0000-1000-8000-00805F9B34FB":   // Add the RF Mode thermostat id 
                         message = message + "• " + LanguageResources.RFMode; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "00001023-0000-1000-8000-00805F9B34FB":   // Add the Current Set Temperature thermostat id 
                         message = message + "• " + LanguageResources.CurrentSetTemperature; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     // This id and the one further down both map to ProductMode, so either one
                     // failing shows the same line.
                     case "00001001-0000-1000-8000-00805F9B34FB":   // Add the product mode thermostat id 
                         message = message + "• " + LanguageResources.ProductMode; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "0000102A-0000-1000-8000-00805F9B34FB":   // Add the Away mode Settings thermostat id 
                         message = message + "• " + LanguageResources.AwayModeSettings; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "0000100D-0000-1000-8000-00805F9B34FB":   // Add the Advance Heating Settings thermostat id 
                         message = message + "• " + LanguageResources.AdvanceHeatingSettings; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "00001027-0000-1000-8000-00805F9B34FB":   // Add the product mode thermostat id 
                         message = message + "• " + LanguageResources.ProductMode; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "00001017-0000-1000-8000-00805F9B34FB":   // Add the Boost Settings status duration thermostat id 
                         message = message + "• " + LanguageResources.BoostSettingsStatusDuration; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "00001028-0000-1000-8000-00805F9B34FB":   // Add the Max Boost Temperature thermostat id 
                         message = message + "• " + LanguageResources.MaxBoostTemperature; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     // One id covers two settings, so this case adds two bullet lines.
                     case "00001006-0000-1000-8000-00805F9B34FB":   // Add the max and min temperature thermostat ids 
                         message = message + "• " + LanguageResources.MaximumTemperature; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         message = message + "• " + LanguageResources.MinimumTemperature; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "00001019-0000-1000-8000-00805F9B34FB":   // Add the Room Temperature Offset thermostat id 
                         message = message + "• " + LanguageResources.RoomTemperatureOffset; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "00001005-0000-1000-8000-00805F9B34FB":   // Temperature Unit 
                         message = message + "• " + LanguageResources.TemperatureUnit; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                     
                     case "00001037-0000-1000-8000-00805F9B34FB":   // Boost lock and advance mode lock
                         message = message + "• " + LanguageResources.BoostAdvanceLock; 
-                        message += Environment.NewLine;
+                        message += System.Environment.NewLine;
                         break;
                 }
             }

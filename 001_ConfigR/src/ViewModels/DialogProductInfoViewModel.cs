@@ -4,6 +4,7 @@ using ConfigR.Model;
 using Xamarin.Forms;
 using Prism.Navigation;
 using ConfigR.Common;
+using Constants = ConfigR.Common.Constants;
 
 namespace ConfigR.ViewModels
 {

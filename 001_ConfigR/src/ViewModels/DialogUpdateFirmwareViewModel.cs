@@ -6,7 +6,6 @@ namespace ConfigR.ViewModels
     using System.Reactive.Linq;
     using System.Threading.Tasks;
     using ConfigR.Common.Constants;
-    using ConfigR.Common.Controls;
     using ConfigR.Common.Util;
     using ConfigR.Interfaces;
     using ConfigR.Model;

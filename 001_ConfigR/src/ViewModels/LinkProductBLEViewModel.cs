@@ -2,11 +2,8 @@ using Acr.UserDialogs;
 using Akavache;
 using ConfigR.Common;
 using ConfigR.Common.Constants;
-using ConfigR.Common.Exceptions;
-using ConfigR.Common.Interfaces;
 using ConfigR.Interfaces;
 using ConfigR.Model;
-using ConfigR.Models.Constants;
 using ConfigR.Resx;
 using ConfigR.Services;
 using MobileControls.Common.Utils;
@@ -407,7 +404,7 @@ namespace ConfigR.ViewModels
                         {
                             { "pageTitle", LanguageResources.ProductsLinked },
                             { "subtitle", LanguageResources.ProductsAreNowLinked },
-                            { "body", $"{_addApplianceRequest.HeaterFriendlyName} {LanguageResources.And} {_addApplianceRequest.WallControllerFriendlyName} {LanguageResources.AreNowLinked}{Environment.NewLine}{Environment.NewLine} {string.Format(LanguageResources.ToReconnectToTheProduct, _addApplianceRequest.HeaterFriendlyName, _addApplianceRequest.WallControllerFriendlyName)}" },
+                            { "body", $"{_addApplianceRequest.HeaterFriendlyName} {LanguageResources.And} {_addApplianceRequest.WallControllerFriendlyName} {LanguageResources.AreNowLinked}{System.Environment.NewLine}{System.Environment.NewLine} {string.Format(LanguageResources.ToReconnectToTheProduct, _addApplianceRequest.HeaterFriendlyName, _addApplianceRequest.WallControllerFriendlyName)}" },
                             { "buttonText", LanguageResources.OKUppercase },
                             { "paramsToPassOn", new NavigationParameters { { "loadFromCache", true } } }
                         };

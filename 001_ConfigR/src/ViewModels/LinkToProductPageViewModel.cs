@@ -14,9 +14,7 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Plugin.BLE.Abstractions.Contracts;
-using static ConfigR.Common.Constants.AzureAppConfigurationConstants;
 using FFImageLoading.Transformations;
-using static ConfigR.Common.Helpers.AppContext;
 using Rg.Plugins.Popup.Services;
 using Prism.Plugin.Popups;
 using MobileControls.Model;
@@ -24,7 +22,6 @@ using FFImageLoading.Forms;
 using FFImageLoading;
 using MobileControls.Models;
 using MobileControls.Common.Constants;
-using ConfigR.Common.Interfaces;
 using MobileControls.Common.Helpers;
 
 namespace ConfigR.ViewModels

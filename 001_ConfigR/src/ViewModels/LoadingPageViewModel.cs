@@ -1,7 +1,6 @@
 using Prism.Navigation;
 using Xamarin.Forms;
 using ConfigR.Common.Constants;
-using static ConfigR.Common.Constants.AzureAppConfigurationConstants;
 using ConfigR.Common;
 using Newtonsoft.Json;
 using Syncfusion.SfPullToRefresh.XForms;

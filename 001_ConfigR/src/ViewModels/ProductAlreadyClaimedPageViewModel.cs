@@ -5,7 +5,6 @@ using Prism.Navigation;
 using Xamarin.Essentials;
 using System;
 using System.Windows.Input;
-using ConfigR.Common.Extensions;
 using ConfigR.Common.Constants;
 using ConfigR.Model;
 using ConfigR.Resx;

@@ -135,7 +135,7 @@ namespace ConfigR.ViewModels
                     // A profile without a temperature unit parameter falls back to Centigrade, and
                     // this sets the app-wide unit, so every settings page opened afterwards shows
                     // this profile's unit.
-                    App.TemperatureUnit = tempUnitParam != null ? tempUnitParam.TemperatureUnit : ETemperatureUnit.Centigrade;
+                    App.TemperatureUnit = tempUnitParam != null ? tempUnitParam.TemperatureUnit : ETemperatureUnit.Celsius;
                     TempUnit = App.TemperatureUnit == ETemperatureUnit.Fahrenheit ? "°F" : "°C";
 
                     //Base Show Lock Settings on if this ProfiloLe is associated with Appliance of type Storage Heater

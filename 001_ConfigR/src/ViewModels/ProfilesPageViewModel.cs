@@ -246,7 +246,7 @@ namespace ConfigR.ViewModels
                     };
 
                     INavigationParameters overrideContextParam = validate;
-                    await NavigationService.NavigateAsync(nameof(Views.CommonContextDialog), overrideContextParam);
+                    await NavigationService.NavigateAsync(nameof(CommonContextDialog), overrideContextParam);
                 }
                 catch (Exception ex)
                 {
@@ -411,7 +411,7 @@ namespace ConfigR.ViewModels
                     };
 
                     INavigationParameters contextParam = validate;
-                    await NavigationService.NavigateAsync(nameof(Views.CommonContextDialog), contextParam);
+                    await NavigationService.NavigateAsync(nameof(CommonContextDialog), contextParam);
                 }
                 catch (Exception ex)
                 {
@@ -637,7 +637,7 @@ namespace ConfigR.ViewModels
                 };
 
                 INavigationParameters overrideContextParam = overrideContextParams;
-                await NavigationService.NavigateAsync(nameof(Views.CommonContextDialog), overrideContextParam);
+                await NavigationService.NavigateAsync(nameof(CommonContextDialog), overrideContextParam);
             }
             else
             {
@@ -668,7 +668,7 @@ namespace ConfigR.ViewModels
                 };
 
                 INavigationParameters overrideContextParam = overrideContextParams;
-                await NavigationService.NavigateAsync(nameof(Views.CommonContextDialog), overrideContextParam);
+                await NavigationService.NavigateAsync(nameof(CommonContextDialog), overrideContextParam);
             }
         }
 
@@ -781,7 +781,7 @@ namespace ConfigR.ViewModels
             };
 
             INavigationParameters commonDialogParam = param;
-            await NavigationService.NavigateAsync(nameof(Views.CommonDialog), commonDialogParam);
+            await NavigationService.NavigateAsync(nameof(CommonDialog), commonDialogParam);
         }
         #endregion
     }

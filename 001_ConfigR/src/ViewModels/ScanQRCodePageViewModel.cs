@@ -14,7 +14,6 @@ using Prism.Services;
 using Prism.Unity;
 using Rg.Plugins.Popup.Extensions;
 using MobileControls.Common.Utils;
-using ConfigR.Models;
 using static ConfigR.Common.Constants.Constants;
 using ConfigR.Common;
 

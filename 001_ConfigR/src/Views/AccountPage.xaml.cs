@@ -1,6 +1,5 @@
 namespace ConfigR.Views
 {
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\AccountPage.xaml")]
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class AccountPage : global::Xamarin.Forms.ContentPage
     {

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ConfigR.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DiagnosticReportPage : ContentPage
     {
     }

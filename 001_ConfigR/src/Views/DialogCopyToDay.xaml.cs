@@ -1,4 +1,3 @@
-using ConfigR.Resources;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

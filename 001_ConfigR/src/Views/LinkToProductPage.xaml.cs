@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ConfigR.Views
 {
-	[XamlFilePath("Views\\LinkToProductPage.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class LinkToProductPage : ContentPage
 	{

@@ -12,13 +12,15 @@ using Xamarin.Forms.Xaml;
 
 namespace ConfigR.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductsPage : ContentPage
     {
-        public ProductsPage()
-        {
-            InitializeComponent();
-        }
+        private ProductsPage Page;
+        private CachedImage SearchImage;
+        private Entry SearchEntry;
+        private SfPullToRefresh pullToRefresh;
+        private ListView lstToolkitAppliances;
+        private Grid grdDismissKeyboard;
+        private ContentView vwNoProducts;
 
         /// <summary>
         /// Builds the whole view tree in code and registers named elements so lookups by name
@@ -204,12 +206,9 @@ namespace ConfigR.Views
                 Xamarin.Forms.PlatformConfiguration.iOSSpecific.GroupHeaderStyle.Grouped);
             appliancesList.Footer = new Label();
 
-            var groupHeaderLoader = new GroupHeaderTemplateLoader { root = this };
-            var groupHeaderTemplate = new DataTemplate(groupHeaderLoader.LoadDataTemplate);
-            groupHeaderLoader.parentValues = new object[] { groupHeaderTemplate, appliancesList, listGrid, refreshView, contentGrid, mainStack, rootGrid, this };
-            appliancesList.GroupHeaderTemplate = groupHeaderTemplate;
+            appliancesList.GroupHeaderTemplate = CreateGroupHeaderTemplate();
 
-            var applianceLoader = new ApplianceTemplateLoader { root = this };
+            var applianceLoader = new ad { root = this };
             var applianceTemplate = new DataTemplate(applianceLoader.LoadDataTemplate);
             applianceLoader.parentValues = new object[] { applianceTemplate, appliancesList, listGrid, refreshView, contentGrid, mainStack, rootGrid, this };
             appliancesList.ItemTemplate = applianceTemplate;

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ConfigR.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProductsPage : ContentPage
     {
         /// <summary>

@@ -9,6 +9,9 @@ namespace ConfigR.Views {
     public partial class ProductsPage : ContentPage {
 
         private sealed partial class ad {
+            internal ProductsPage root;
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds a new, independent cell each time it is called. Values arrive only through
             /// bindings, so the same template can serve every item.

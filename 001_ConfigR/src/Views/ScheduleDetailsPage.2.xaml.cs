@@ -14,6 +14,8 @@ namespace ConfigR.Views {
     
     public partial class ScheduleDetailsPage : global::Xamarin.Forms.ContentPage {
         private sealed partial class ai {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one row cell of the schedule list. Each call returns a new cell with its own
             /// name scope, so the template can be used for every period in the list.

@@ -1,8 +1,7 @@
 using System;
-using ConfigR.DataObjects;
+using ConfigR.Model;
 using ConfigR.Services;
 using ConfigR.ViewModels;
-using ConfigR.Views.Popups;
 using Prism.Navigation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -19,17 +18,18 @@ namespace ConfigR.Views
             InitializeComponent();
             // BindingContext is set by InitializeComponent, so this cast must follow it.
             ViewModel = (ScheduleDetailsPageViewModel)BindingContext;
+            lstPeriods.ItemTemplate = new DataTemplate(new ai { parentValues = new object[] { this } }.LoadDataTemplate);
         }
 
-        async void LstPeriods_ItemSelected(System.Object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
+        void LstPeriods_ItemSelected(System.Object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
         {
-            if (e.SelectedItem is ScheduleBlock selectedSchedule)
+            if (e.SelectedItem is Period selectedPeriod)
             {
                 // Clearing the selection lets the same period be tapped again, since ItemSelected
                 // fires only when the selection changes; this nested call raises the event again
                 // with a null item, which the type test skips.
                 lstPeriods.SelectedItem = null;
-                _ = await ViewModel.NavigationService.NavigateAsync(nameof(SchedulePeriodAppSelectionPage), new NavigationParameters { { Constants.ScheduleDetailsParamName, selectedSchedule.Uid } });
+                (BindingContext as ScheduleDetailsPageViewModel)?.ChangeTimeCommand.Execute(selectedPeriod);
             }
         }
     }

@@ -1,6 +1,4 @@
 using System;
-using ConfigR.Common.Enums;
-using ConfigR.Models.OfflineData;
 using ConfigR.ViewModels;
 using Syncfusion.SfPullToRefresh.XForms;
 using Xamarin.Forms;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using ConfigR.Common.Util;
 using ConfigR.Common.Effects;
 using ConfigR.ViewModels;
-using ConfigR.Models;
 using FFImageLoading.Forms;
 using MobileControls.Controls;
 using MobileControls.Common.Converters;

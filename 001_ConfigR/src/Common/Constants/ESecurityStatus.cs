@@ -11,6 +11,13 @@ namespace ConfigR.Common.Constants
         IvWrite = 3,
         Authorize = 4,
         SetAuthorizationRequired = 5,
-        SetAuthorizationNotRequired = 6
+        SetAuthorizationNotRequired = 6,
+        /// <summary>
+        /// Names used by the security toggle: a PIN-locked appliance reports AuthorizationRequired;
+        /// claim/unclaim addressable are the commands that switch the PIN requirement on and off.
+        /// </summary>
+        PinLocked = AuthorizationRequired,
+        ClaimAddressable = SetAuthorizationRequired,
+        UnclaimAddressable = SetAuthorizationNotRequired
     }
 }

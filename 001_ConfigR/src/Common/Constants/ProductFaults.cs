@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ConfigR.Helpers;
 using ConfigR.Model;
 using ConfigR.Resx;
 

@@ -64,6 +64,13 @@ namespace ConfigR.Model.BluetoothParameters
             IsDiagnosticParam = isDiagnosticParam;
         }
 
+        /// <summary>
+        /// For records with no fixed id (UnknownExpression).
+        /// </summary>
+        protected BluetoothParameter()
+        {
+        }
+
         public Guid ProfileId { get; set; }
 
         public string BluetoothParamId { get; }

@@ -1,10 +1,8 @@
 using ConfigR.Common;
-using ConfigR.Common.Exceptions;
 using MobileControls.Common.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ConfigR.Common.Extensions;
 
 namespace ConfigR.Model.BluetoothParameters
 {

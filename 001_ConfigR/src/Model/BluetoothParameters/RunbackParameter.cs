@@ -1,5 +1,4 @@
 using ConfigR.Common.Constants;
-using ConfigR.Common.Extensions;
 using MobileControls.Common.Utils;
 using MobileControls.Extensions;
 using System.Linq;

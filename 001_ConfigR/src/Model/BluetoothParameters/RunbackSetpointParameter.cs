@@ -1,4 +1,3 @@
-using ConfigR.Common.Extensions;
 using MobileControls.Common.Utils;
 using MobileControls.Extensions;
 using System;

@@ -1,6 +1,4 @@
 using ConfigR.Common.Constants;
-using ConfigR.Common.Exceptions;
-using ConfigR.Common.Extensions;
 using MobileControls.Common.Utils;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,18 @@
+using Xunit;
+
+namespace ConfigR.Tests
+{
+    public class StartTests
+    {
+        /// <summary>J01: with no user signed in before, the app starts through its loading page to the login page.</summary>
+        [Fact]
+        public void StartWithoutUserShowsLogin()
+        {
+            using var server = AppSession.StartServer();
+            using var app = AppSession.StartApp();
+            app.WaitFor("(LoadingPage)");
+            var screen = app.WaitFor("(LoginSignupPage)");
+            Assert.Contains("SIGN IN", screen);
+        }
+    }
+}
