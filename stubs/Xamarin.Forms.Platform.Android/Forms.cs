@@ -3,7 +3,9 @@
 // the system styles, registers the assemblies' [ExportRenderer]/[ExportEffect]/[Dependency] and starts
 // the text screen that stands in for the renderer.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
@@ -27,6 +29,7 @@ namespace Xamarin.Forms
             Device.Info = new AndroidDeviceInfo(activity);
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
+            DependencyService.Register<IDeserializer, PropertyStore>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             IsInitialized = true;
             TextScreen.Start();
@@ -165,6 +168,28 @@ namespace Xamarin.Forms.Platform.Android
     }
 
     /// <summary>The platform's text styles behind Device.Styles.</summary>
+    /// <summary>Keeps Application.Properties in the app's data folder, as Android keeps them in its private files.</summary>
+    sealed class PropertyStore : IDeserializer
+    {
+        static string FilePath => Path.Combine(Environment.GetEnvironmentVariable("CONFIGR_DATA")
+            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".configr"), "PropertyStore.forms");
+
+        public Task<IDictionary<string, object>> DeserializePropertiesAsync()
+        {
+            if (!File.Exists(FilePath)) return Task.FromResult<IDictionary<string, object>>(null);
+            using (var stream = File.OpenRead(FilePath))
+                return Task.FromResult((IDictionary<string, object>)new DataContractSerializer(typeof(Dictionary<string, object>)).ReadObject(stream));
+        }
+
+        public Task SerializePropertiesAsync(IDictionary<string, object> properties)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            using (var stream = File.Create(FilePath))
+                new DataContractSerializer(typeof(Dictionary<string, object>)).WriteObject(stream, new Dictionary<string, object>(properties));
+            return Task.CompletedTask;
+        }
+    }
+
     sealed class ResourcesProvider : ISystemResourcesProvider
     {
         public IResourceDictionary GetSystemResources()

@@ -57,6 +57,27 @@ namespace ConfigR.Tests
             return server;
         }
 
+        /// <summary>Starts the app and signs the user in through the login page, its country picker and the sign-in page.</summary>
+        public static AppSession StartSignedIn(string email = "service@example.com", string password = "Service123!")
+        {
+            var app = StartApp();
+            app.Tap("SIGN IN");
+            app.Tap("OK");
+            app.Type("E-mail", email);
+            app.Type("Password", password);
+            app.Tap("Sign in");
+            return app;
+        }
+
+        /// <summary>Signs a user in who has accepted the terms and closes the intro cards: the main tabs show.</summary>
+        public static AppSession StartAtMainTabs(string email = "service@example.com", string password = "Service123!")
+        {
+            var app = StartSignedIn(email, password);
+            app.Tap("<ic_close>");
+            app.WaitFor("(ControlPage)");
+            return app;
+        }
+
         public string Output { get { lock (_output) return _output.ToString(); } }
 
         /// <summary>The last screen printed, from its header on.</summary>

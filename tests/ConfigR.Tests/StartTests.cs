@@ -14,5 +14,14 @@ namespace ConfigR.Tests
             var screen = app.WaitFor("(LoginSignupPage)");
             Assert.Contains("SIGN IN", screen);
         }
+
+        /// <summary>J02: a seed user signs in on the browser page, sees the intro cards, then the main tabs.</summary>
+        [Fact]
+        public void SignInReachesMainTabs()
+        {
+            using var server = AppSession.StartServer();
+            using var app = AppSession.StartAtMainTabs();
+            Assert.Contains("Tab: Account", app.Screen);
+        }
     }
 }

@@ -90,10 +90,10 @@ namespace ConfigR.ViewModels
           // Many cultures share one region, so Distinct removes repeated regions from the list.
           foreach (RegionInfo ri in CultureInfo
                    .GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures)
-                   .Select(ci => new RegionInfo(ci.LCID))
+                   .Select(ci => new RegionInfo(ci.Name))
                    .Distinct())
           {
-            string translatedName = ri.DisplayName;
+            string translatedName = ri.EnglishName;
             try
             {
               // For English, RegionInfo names are used as they are; other languages look up the
@@ -123,7 +123,7 @@ namespace ConfigR.ViewModels
           countryList.Clear();
           foreach (RegionInfo ri in CultureInfo
                                     .GetCultures(CultureTypes.SpecificCultures | CultureTypes.InstalledWin32Cultures)
-                                    .Select(ci => new RegionInfo(ci.LCID)))
+                                    .Select(ci => new RegionInfo(ci.Name)))
           {
             if (!string.IsNullOrEmpty(ri.DisplayName))
             {
