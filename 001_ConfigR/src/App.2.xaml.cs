@@ -118,7 +118,7 @@ namespace ConfigR
 
                     if (modalStack != null)
                     {
-                        for (int i = 0; i < modalStack.Count; i++)
+                        for (int i = modalStack.Count; i > 0; i--)
                         {
                             await Application.Current?.MainPage?.Navigation?.PopModalAsync(false);
                         }

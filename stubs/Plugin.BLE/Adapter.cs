@@ -37,10 +37,14 @@ namespace Plugin.BLE
     {
         private readonly List<SimDevice> _devices;
         private CancellationTokenSource _scanCts;
+        private readonly Timer _rangeTimer;
 
         public SimAdapter()
         {
             _devices = Heater.LoadAll().Select(h => new SimDevice(this, h)).ToList();
+
+            // A connected heater that goes out of range drops the link.
+            _rangeTimer = new Timer(_ => ConnectedDevices.Cast<SimDevice>().Where(d => !d.Heater.InRange).ToList().ForEach(LinkLost), null, 500, 500);
         }
 
         public ScanMode ScanMode { get; set; }

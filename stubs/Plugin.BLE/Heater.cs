@@ -79,7 +79,13 @@ namespace Plugin.BLE
         public int MaxMtu => 512;
         public Action DropLink { get; set; }
 
-        public bool IsAdvertising => _inRange && _mode != Mode.Rebooting;
+        public bool IsAdvertising => InRange && _mode != Mode.Rebooting;
+
+        /// <summary>
+        /// Out of the phone's range when the seed says so, or while its BLE name is a line of
+        /// $CONFIGR_DATA/ble-out-of-range.txt (the user has walked away from it).
+        /// </summary>
+        public bool InRange => _inRange && !(File.Exists(OutOfRangePath) && File.ReadAllLines(OutOfRangePath).Any(l => l.Trim() == BleName));
 
         /// <summary>
         /// In its bootloader a PLXE advertises "BL" for "AL", a wall controller "BL" for "WC";
@@ -217,7 +223,14 @@ namespace Plugin.BLE
                         _scheduleDay = $"1002-{data[1]}-{data[2]}";
                         if (data[0] == 1)
                         {
-                            Set(_scheduleDay, data);
+                            // Period temperatures are saved within the heater's setpoint range.
+                            var day = (byte[])data.Clone();
+                            var range = Get("1006");
+                            for (var i = 7; i < 26 && i < day.Length; i += 6)
+                            {
+                                day[i] = Math.Min(Math.Max(day[i], range[0]), range[2]);
+                            }
+                            Set(_scheduleDay, day);
                         }
                         return true;
                     case "2001":
@@ -295,7 +308,7 @@ namespace Plugin.BLE
         /// the 16-bit two's complement sum from SOP to the end of the payload with the unflagged cmd.
         /// 0x38 enter (answers silicon id LE at [4..7], rev [8], bootloader version [9..11]), 0x37 first
         /// half of a row, 0x39 program row [arrayId, row LE, data], 0x3B exit (then reboots into the
-        /// application). Answers are notifications [0x01, status, len LE, data, checksum LE, 0x17] with
+        /// application, or after a new bootloader into that bootloader). Answers are notifications [0x01, status, len LE, data, checksum LE, 0x17] with
         /// status 0 = ok, 2 = failed. On exit the image programmed (array id, first row, row count)
         /// is looked up among the seed's firmware files of this model, and its version becomes the
         /// running one: module "bootloader" the bootloader version, "acc" the controller (component
@@ -348,7 +361,8 @@ namespace Plugin.BLE
                     }
                 }
                 answer = new byte[0];
-                Reboot(Mode.App, 2000);
+                // A new bootloader (stack) starts in itself and waits for the application to follow.
+                Reboot(((string)file?["module"])?.ToLowerInvariant() == "bootloader" ? Mode.Bootloader : Mode.App, 2000);
             }
 
             var packet = new byte[] { 0x01, (byte)(answer == null ? 2 : 0), (byte)(answer?.Length ?? 0), 0 }.Concat(answer ?? new byte[0]).ToList();
@@ -458,6 +472,8 @@ namespace Plugin.BLE
 
         private static string StatePath => Path.Combine(Environment.GetEnvironmentVariable("CONFIGR_DATA")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".configr"), "ble-heaters.json");
+
+        private static string OutOfRangePath => Path.Combine(Path.GetDirectoryName(StatePath), "ble-out-of-range.txt");
 
         private static string Key(Guid id) => id == BootCommand ? "BOOT" : id.ToString("N").Substring(4, 4).ToUpperInvariant();
 

@@ -125,7 +125,8 @@ namespace Prism.Navigation
 
         static T Convert<T>(object value)
         {
-            if (value == null || value is T) return (T)value;
+            if (value == null) return default(T);
+            if (value is T) return (T)value;
             var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             if (type.IsEnum) return (T)(value is string text ? Enum.Parse(type, text, true) : Enum.ToObject(type, value));
             return (T)System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);

@@ -32,7 +32,7 @@ namespace Prism.Navigation
 
         public Task<INavigationResult> GoBackAsync() => GoBackAsync(null);
 
-        public Task<INavigationResult> GoBackAsync(INavigationParameters parameters) => Run("..", () => Navigate("..", parameters));
+        public virtual Task<INavigationResult> GoBackAsync(INavigationParameters parameters) => Run("..", () => Navigate("..", parameters));
 
         async Task<INavigationResult> Run(string name, Func<Task> navigation)
         {

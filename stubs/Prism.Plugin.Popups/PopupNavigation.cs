@@ -37,6 +37,13 @@ namespace Prism.Plugin.Popups
         {
         }
 
+        /// <summary>A popup on top closes first, whichever page's service goes back.</summary>
+        public override Task<Navigation.INavigationResult> GoBackAsync(Navigation.INavigationParameters parameters)
+        {
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            return popup == null || Page == popup ? base.GoBackAsync(parameters) : new PopupPageNavigationService(Container) { Page = popup }.GoBackAsync(parameters);
+        }
+
         /// <summary>Popups are the top levels.</summary>
         protected override List<Page> GetLevels()
         {

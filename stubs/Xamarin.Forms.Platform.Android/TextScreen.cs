@@ -55,10 +55,14 @@ namespace Xamarin.Forms.Platform.Android
             if (started) return;
             started = true;
             Looper.MainLooper.Queue.AddIdleHandler(new IdleHandler());
+            Tick();
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (page, args) => ShowAlert(args));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (page, args) => ShowActionSheet(args));
             new Thread(ReadInput) { IsBackground = true }.Start();
         }
+
+        /// <summary>A display redraws many times a second: a page changed off the main thread shows within 200 ms.</summary>
+        static void Tick() => main.PostDelayed(Tick, 200);
 
         sealed class IdleHandler : Java.Lang.Object, MessageQueue.IIdleHandler
         {
@@ -256,7 +260,7 @@ namespace Xamarin.Forms.Platform.Android
                     var editable = input.IsEnabled && !input.IsReadOnly;
                     lines.Add(new Line
                     {
-                        Text = placeholder + ": " + Value(input.Text, (input as Entry)?.IsPassword == true) + (editable ? "" : " (disabled)"),
+                        Text = placeholder + ": " + Value(input.Text, (input as Entry)?.IsPassword == true) + (editable ? "" : " (disabled)") + (HasError(input) ? " (error)" : ""),
                         Tap = editable ? () => Focus(input) : (Action)null,
                         Type = editable ? s => TypeInto(input, s) : (Action<string>)null
                     });
@@ -488,6 +492,14 @@ namespace Xamarin.Forms.Platform.Android
             for (var e = element.Parent; e != null; e = e.Parent)
                 if (e.GetType().GetProperty("Hint")?.GetValue(e) is string hint) return hint;
             return "";
+        }
+
+        /// <summary>An input layout around the entry shows its error state (red outline).</summary>
+        static bool HasError(Element element)
+        {
+            for (var e = element.Parent; e != null; e = e.Parent)
+                if (e.GetType().GetProperty("HasError")?.GetValue(e) is bool error) return error;
+            return false;
         }
 
         static string ImageName(ImageSource source)

@@ -147,6 +147,7 @@ namespace ConfigR.Services
             var claims = authResult.ClaimsPrincipal;
 
             App.AccountIsSocialLogin = claims?.FindFirst("idp") != null;
+            App.IsMobileUser = claims?.FindFirst("phone_number") != null;
 
             return new UserContext
             {

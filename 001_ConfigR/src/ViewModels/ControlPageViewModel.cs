@@ -932,9 +932,8 @@ namespace ConfigR.ViewModels
                                     CanNavigate = false;
                                     await _bleService.DisconnectFromDevice();
                                     await NavigationService.GoBackAsync();
-                                    // NavigateToLinkProduct checks CanNavigate itself, and
-                                    // CanNavigate is still false at this point from line 844, so
-                                    // this call does not navigate.
+                                    // NavigateToLinkProduct checks CanNavigate itself.
+                                    CanNavigate = true;
                                     await NavigateToLinkProduct();
                                 }
                                 finally

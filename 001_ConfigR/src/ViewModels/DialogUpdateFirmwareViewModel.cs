@@ -600,7 +600,7 @@ namespace ConfigR.ViewModels
                         if (this._firmwareUpdateStage == EFirmwareUpdateStep.ExitBootloader)
                         {
                             // if effecting bootloader, need to start entire update process again.  App might fail to get 108 READ if we don't disconnect.
-                            if (this.GetCurrentFile().FirmwareType == eFirmwareType.ACC || this.GetCurrentFile().FirmwareType == eFirmwareType.Application)
+                            if (this._currentlyProcessingFile.FirmwareType == eFirmwareType.ACC || this._currentlyProcessingFile.FirmwareType == eFirmwareType.Application)
                             {
                                 if (this._commandCharacteristic != null)
                                 {

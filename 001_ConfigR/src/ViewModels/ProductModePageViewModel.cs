@@ -1383,7 +1383,7 @@ namespace ConfigR.ViewModels
         }
         /// <summary>
         /// Starts a boost by writing the remaining minutes and the boost temperature. The duration
-        /// enum is turned into minutes: 30, 60, 120, 180 or 240.
+        /// enum is turned into minutes: 30, 60, 90, 120, 180 or 240.
         /// </summary>
         private async Task WriteBoostMode(short temperature, ERunbackParamTime duration)
         {
@@ -1412,6 +1412,7 @@ namespace ConfigR.ViewModels
                             durationInMins = 240;
                             break;
                         case ERunbackParamTime.NinetyMins:
+                            durationInMins = 90;
                             break;
                     }
 

@@ -114,9 +114,9 @@ namespace ConfigR.ViewModels
                 CrossBluetoothLE.Current.Adapter.DeviceDisconnected += Adapter_DeviceConnectedDisconnected;
                 CrossBluetoothLE.Current.Adapter.DeviceConnectionLost += Adapter_DeviceConnectedDisconnected;
 
-                // Only a back navigation reloads the list, and an active search is reapplied so
+                // Each visit of the tab reloads the list, and an active search is reapplied so
                 // the user comes back to the same filtered view instead of the full list.
-                if (parameters.ContainsKey("navigationMode") && parameters.GetValue<NavigationMode>("navigationMode") == NavigationMode.Back)
+                if (parameters.ContainsKey("navigationMode") && parameters.GetValue<NavigationMode>("navigationMode") == NavigationMode.New)
                 {
                     if (string.IsNullOrEmpty(SearchedText))
                     {

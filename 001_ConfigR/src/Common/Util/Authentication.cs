@@ -42,11 +42,15 @@ namespace ConfigR.Common.Util
             return country;
         }
 
+        /// <summary>
+        /// Also sets App.SocialLoginOnly, which picks the sign-in policy, for the new country.
+        /// </summary>
         public static async Task UpdateUserCountryInCache(CountryListItem country)
         {
             await BlobCache.UserAccount.InsertObject(UserCountryKey, country);
 
             App.UserCountry = country?.Code ?? string.Empty;
+            App.SocialLoginOnly = await IsUserCountrySocialOnlyLogin();
         }
 
         public static async Task<bool> IsUserCountrySocialOnlyLogin()
