@@ -473,8 +473,8 @@ namespace ConfigR.Services
         #region BLE Characteristics Read and Write
         /// <summary>
         /// Each readable parameter is read separately. Failures are recorded in FailedParams by id
-        /// and do not stop the others. A duplicate id that fails twice throws from Dictionary.Add
-        /// inside the catch. Parameters that cannot be read are silently skipped.
+        /// and do not stop the others; a duplicate id that fails twice keeps its last failure.
+        /// Parameters that cannot be read are silently skipped.
         /// </summary>
         public async Task<ReadWriteBluetoothParamsResult> ReadBluetoothParameters(List<BluetoothParameter> parametersToRead)
         {
@@ -621,7 +621,7 @@ namespace ConfigR.Services
                     catch (Exception e)
                     {
                         Logger.LogEvent("COULD NOT READ PARAM: ID: " + item?.BluetoothParamId + ". Appliance ID: " + BleDevice?.ApplianceId + ".  BLE Identifier: " + BleDevice?.TargetBleDevice?.Name + " : " + e.Message);
-                        failedParams.Add(item.BluetoothParamId, EFailedBLEReadWriteType.CharacteristicFailedRead);
+                        failedParams[item.BluetoothParamId] = EFailedBLEReadWriteType.CharacteristicFailedRead;
                     }
                 }
             }
@@ -880,7 +880,7 @@ namespace ConfigR.Services
                     catch (Exception e)
                     {
                         Logger.LogEvent("COULD NOT WRITE PARAM: ID: " + item?.BluetoothParamId + ". Appliance ID: " + BleDevice?.ApplianceId + ".  BLE Identifier: " + BleDevice?.TargetBleDevice?.Name + " : " + e.Message);
-                        failedParams.Add(item.BluetoothParamId, EFailedBLEReadWriteType.CharacteristicFailedWrite);
+                        failedParams[item.BluetoothParamId] = EFailedBLEReadWriteType.CharacteristicFailedWrite;
                     }
                 }
             }

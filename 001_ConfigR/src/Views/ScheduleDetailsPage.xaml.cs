@@ -11,13 +11,12 @@ namespace ConfigR.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ScheduleDetailsPage : ContentPage
     {
-        readonly ScheduleDetailsPageViewModel ViewModel;
+        // Prism sets the BindingContext after the constructor, so the view model is read when it is used.
+        ScheduleDetailsPageViewModel ViewModel => (ScheduleDetailsPageViewModel)BindingContext;
         
         public ScheduleDetailsPage()
         {
             InitializeComponent();
-            // BindingContext is set by InitializeComponent, so this cast must follow it.
-            ViewModel = (ScheduleDetailsPageViewModel)BindingContext;
             lstPeriods.ItemTemplate = new DataTemplate(new ai { parentValues = new object[] { this } }.LoadDataTemplate);
         }
 
@@ -29,7 +28,7 @@ namespace ConfigR.Views
                 // fires only when the selection changes; this nested call raises the event again
                 // with a null item, which the type test skips.
                 lstPeriods.SelectedItem = null;
-                (BindingContext as ScheduleDetailsPageViewModel)?.ChangeTimeCommand.Execute(selectedPeriod);
+                ViewModel.ChangeTimeCommand.Execute(selectedPeriod);
             }
         }
     }
