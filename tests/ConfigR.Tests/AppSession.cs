@@ -107,6 +107,13 @@ namespace ConfigR.Tests
             throw new Xunit.Sdk.XunitException($"'{text}' not shown. Output:\n{Output}\nLog:\n{Log}");
         }
 
+        /// <summary>A value the heater keeps (hex), as saved in the data folder; null while it has its factory value.</summary>
+        public string HeaterValue(string gdid, string key)
+        {
+            var path = Path.Combine(DataDir, "ble-heaters.json");
+            return File.Exists(path) ? (string)System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(path))[gdid]?[key] : null;
+        }
+
         public void Send(string command)
         {
             _mark = Output.Length;

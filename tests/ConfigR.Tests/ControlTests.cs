@@ -27,13 +27,6 @@ namespace ConfigR.Tests
             app.WaitFor("Disconnect | Connected", 60);
         }
 
-        /// <summary>A value the heater keeps (hex), as saved in the data folder; null while it has its factory value.</summary>
-        public static string HeaterValue(AppSession app, string gdid, string key)
-        {
-            var path = Path.Combine(app.DataDir, "ble-heaters.json");
-            return File.Exists(path) ? (string)JsonNode.Parse(File.ReadAllText(path))[gdid]?[key] : null;
-        }
-
         /// <summary>
         /// Signs in on a phone whose living room heater holds the given values (hex by characteristic); the heaters
         /// around the phone are those of the seed file given, else of stubs/seed.json.
@@ -125,7 +118,7 @@ namespace ConfigR.Tests
             using var server = AppSession.StartServer();
             using var app = AppSession.StartAtMainTabs();
             Connect(app);
-            Assert.NotNull(HeaterValue(app, LivingRoom, "0006"));
+            Assert.NotNull(app.HeaterValue(LivingRoom, "0006"));
             Assert.Contains("POST /api/Toolkit/UpdateFirmwareVersion -> 200", server.Log.ToString());
         }
 
@@ -204,9 +197,9 @@ namespace ConfigR.Tests
                 app.Tap(item);
             }
             WaitForScreen(app, shown);
-            Assert.Equal(modeBytes, HeaterValue(app, LivingRoom, "1001"));
-            Assert.Equal("0000", HeaterValue(app, LivingRoom, "1027"));
-            Assert.Equal(temperature, HeaterValue(app, LivingRoom, "1023"));
+            Assert.Equal(modeBytes, app.HeaterValue(LivingRoom, "1001"));
+            Assert.Equal("0000", app.HeaterValue(LivingRoom, "1027"));
+            Assert.Equal(temperature, app.HeaterValue(LivingRoom, "1023"));
         }
 
         /// <summary>J35: in Manual the user types a new temperature and saves it.</summary>
@@ -223,7 +216,7 @@ namespace ConfigR.Tests
             app.WaitFor("Slider: 25");
             app.Tap("<ic_done>");
             app.WaitFor("Temperature | 25");
-            Assert.Equal("1900", HeaterValue(app, LivingRoom, "1023"));
+            Assert.Equal("1900", app.HeaterValue(LivingRoom, "1023"));
         }
 
         /// <summary>J36: in Away the user sets 12 °C until a later day at 18:30.</summary>
@@ -248,8 +241,8 @@ namespace ConfigR.Tests
             app.WaitFor("18:30");
             app.Tap("<ic_done>");
             app.WaitFor($"Until {day:dd/MM/yyyy} 18:30 | 12");
-            Assert.Equal($"01{day.Year % 100:X2}{day.Month:X2}{day.Day:X2}1E120C00", HeaterValue(app, LivingRoom, "102A"));
-            Assert.Equal("010500", HeaterValue(app, LivingRoom, "1001").Substring(0, 6));
+            Assert.Equal($"01{day.Year % 100:X2}{day.Month:X2}{day.Day:X2}1E120C00", app.HeaterValue(LivingRoom, "102A"));
+            Assert.Equal("010500", app.HeaterValue(LivingRoom, "1001").Substring(0, 6));
         }
 
         /// <summary>J37: with boost enabled for 90 minutes the user starts it, shortens it to 30 minutes at 19 °C, then stops it.</summary>
@@ -261,17 +254,17 @@ namespace ConfigR.Tests
             app.Tap("Current Mode");
             app.Tap("Boost");
             app.WaitFor("Boosting for 1h 30m");
-            Assert.Equal("5A00", HeaterValue(app, LivingRoom, "1027"));
+            Assert.Equal("5A00", app.HeaterValue(LivingRoom, "1027"));
             app.Tap("Temperature |");
             app.Type("] : 21", "19");
             app.Tap("] 30m");
             app.Tap("<ic_done>");
             app.WaitFor("Boosting for 30m");
-            Assert.Equal("1E00", HeaterValue(app, LivingRoom, "1027"));
-            Assert.Equal("1300", HeaterValue(app, LivingRoom, "1023"));
+            Assert.Equal("1E00", app.HeaterValue(LivingRoom, "1027"));
+            Assert.Equal("1300", app.HeaterValue(LivingRoom, "1023"));
             app.Tap("STOP");
             app.WaitFor("Current Mode | Manual");
-            Assert.Equal("0000", HeaterValue(app, LivingRoom, "1027"));
+            Assert.Equal("0000", app.HeaterValue(LivingRoom, "1027"));
         }
 
         /// <summary>J38: in a timer mode, with advance allowed by the heater's rules, the user turns advance on.</summary>
@@ -285,7 +278,7 @@ namespace ConfigR.Tests
             app.Tap("Home All Day");
             app.Tap("Turn on now");
             app.WaitFor("Home All Day (Advanced)");
-            Assert.Equal("01", HeaterValue(app, LivingRoom, "100D"));
+            Assert.Equal("01", app.HeaterValue(LivingRoom, "100D"));
         }
 
         /// <summary>J39: Check status re-reads the heater; the help page explains the modes.</summary>
@@ -386,7 +379,7 @@ namespace ConfigR.Tests
             app.Tap("<ic_done>");
             app.WaitFor("(ProductModePage)");
             WaitForLog(app, "Current set temperature:");
-            Assert.Equal(saved, HeaterValue(app, LivingRoom, "1023"));
+            Assert.Equal(saved, app.HeaterValue(LivingRoom, "1023"));
         }
     }
 }

@@ -50,12 +50,6 @@ namespace ConfigR.Tests
             app.Tap("Save Name");
         }
 
-        static string HeaterValue(AppSession app, string gdid, string key)
-        {
-            var path = Path.Combine(app.DataDir, "ble-heaters.json");
-            return File.Exists(path) ? (string)JsonNode.Parse(File.ReadAllText(path))[gdid]?[key] : null;
-        }
-
         static void OpenDetails(AppSession app, string product)
         {
             app.Tap("Tab: Products");
@@ -137,7 +131,7 @@ namespace ConfigR.Tests
             app.Tap("2500Wattage");
             app.Tap("Next");
             app.WaitFor("Product Added", 60);
-            Assert.Equal("C409000000000000", HeaterValue(app, "5C3D00000001", "000A"));
+            Assert.Equal("C409000000000000", app.HeaterValue("5C3D00000001", "000A"));
         }
 
         /// <summary>J20: from the Control tab a wall controller is added and linked: it holds the heater's GDID.</summary>
@@ -163,7 +157,7 @@ namespace ConfigR.Tests
             app.Tap("I can see the Bluetooth symbol");
             Assert.Contains("Kitchen And Hall 2 are now linked", app.WaitFor("Products are now linked"));
             Assert.Contains("POST /api/Toolkit/AddAppliance -> 200", server.Log.ToString());
-            Assert.StartsWith("00024E3D2C1B0A", HeaterValue(app, "7E2F00000002", "1034"));
+            Assert.StartsWith("00024E3D2C1B0A", app.HeaterValue("7E2F00000002", "1034"));
         }
 
         /// <summary>J21: a product claimed by someone else: the request goes to its owner, whose e-mail shows masked.</summary>
@@ -282,7 +276,7 @@ namespace ConfigR.Tests
             Pair(app, "I see APP", "678901");
             app.WaitFor("was successfully unlinked from Living room");
             Assert.Contains("POST /api/Toolkit/UnlinkProduct -> 200", server.Log.ToString());
-            Assert.Contains("5A5A39393939", HeaterValue(app, "7E2F00000001", "1034"));
+            Assert.Contains("5A5A39393939", app.HeaterValue("7E2F00000001", "1034"));
             app.Tap("OK");
             app.WaitFor("No wall controller linked");
         }
