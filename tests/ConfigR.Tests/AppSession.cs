@@ -58,9 +58,9 @@ namespace ConfigR.Tests
         }
 
         /// <summary>Starts the app and signs the user in through the login page, its country picker and the sign-in page.</summary>
-        public static AppSession StartSignedIn(string email = "service@example.com", string password = "Service123!")
+        public static AppSession StartSignedIn(string email = "service@example.com", string password = "Service123!", string dataDir = null)
         {
-            var app = StartApp();
+            var app = StartApp(dataDir);
             app.Tap("SIGN IN");
             app.Tap("OK");
             app.Type("E-mail", email);
@@ -70,9 +70,9 @@ namespace ConfigR.Tests
         }
 
         /// <summary>Signs a user in who has accepted the terms and closes the intro cards: the main tabs show.</summary>
-        public static AppSession StartAtMainTabs(string email = "service@example.com", string password = "Service123!")
+        public static AppSession StartAtMainTabs(string email = "service@example.com", string password = "Service123!", string dataDir = null)
         {
-            var app = StartSignedIn(email, password);
+            var app = StartSignedIn(email, password, dataDir);
             app.Tap("<ic_close>");
             app.WaitFor("(ControlPage)");
             return app;

@@ -36,16 +36,14 @@ namespace ConfigR.Tests
             var dir = Directory.CreateTempSubdirectory("configr-").FullName;
             File.WriteAllText(Path.Combine(dir, "ble-heaters.json"), $"{{ \"{LivingRoom}\": {{ {heaterValues} }} }}");
             System.Environment.SetEnvironmentVariable("CONFIGR_SEED", heaterSeed);
-            var app = AppSession.StartApp(dir);
-            System.Environment.SetEnvironmentVariable("CONFIGR_SEED", null);
-            app.Tap("SIGN IN");
-            app.Tap("OK");
-            app.Type("E-mail", "service@example.com");
-            app.Type("Password", "Service123!");
-            app.Tap("Sign in");
-            app.Tap("<ic_close>");
-            app.WaitFor("(ControlPage)");
-            return app;
+            try
+            {
+                return AppSession.StartAtMainTabs(dataDir: dir);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("CONFIGR_SEED", null);
+            }
         }
 
         /// <summary>Waits until the app has logged the text.</summary>

@@ -15,13 +15,7 @@ namespace ConfigR.Tests
         private static AppSession StartConnected(string product = "Living room", string pin = "123456")
         {
             var app = AppSession.StartAtMainTabs();
-            app.Tap("Tab: Products");
-            app.Tap(product);
-            app.Tap("Connect");
-            app.Tap("I pressed the button");
-            app.Type("PIN", pin);
-            app.Tap("OK");
-            app.WaitFor("Disconnect | Connected", 60);
+            ControlTests.Connect(app, product, pin);
             return app;
         }
 

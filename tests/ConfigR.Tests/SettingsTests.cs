@@ -356,14 +356,7 @@ namespace ConfigR.Tests
         private static AppSession OpenConfiguration(string heaterState = null, bool fromProductDetails = false)
         {
             var app = SignIn(heaterState);
-            app.Tap("Tab: Products");
-            app.Tap("Living room");
-            app.WaitFor("(ProductDetailsPage)");
-            app.Tap("Connect");
-            app.Tap("I pressed the button");
-            app.Type("PIN:", "123456");
-            app.Tap("OK");
-            app.WaitFor("Disconnect | Connected");
+            ControlTests.Connect(app);
             if (!fromProductDetails)
             {
                 app.Tap("<ic_arrow_back>");
@@ -419,15 +412,7 @@ namespace ConfigR.Tests
             {
                 File.WriteAllText(Path.Combine(dataDir, "ble-heaters.json"), heaterState);
             }
-            var app = AppSession.StartApp(dataDir);
-            app.Tap("SIGN IN");
-            app.Tap("OK");
-            app.Type("E-mail", "service@example.com");
-            app.Type("Password", "Service123!");
-            app.Tap("Sign in");
-            app.Tap("<ic_close>");
-            app.WaitFor("(ControlPage)");
-            return app;
+            return AppSession.StartAtMainTabs(dataDir: dataDir);
         }
 
         /// <summary>Adds a period from the schedule page: start, end and (when given) temperature, then ✓.</summary>
