@@ -391,6 +391,9 @@ static class Api
             p["UserId"] = u.Id;
             p["IsDefault"] = false;
             p["DateAdded"] = DateTime.UtcNow;
+            var m = s.Models.FirstOrDefault(x => x.Value.ModelId == p["ProductModelId"]?.ToString());
+            p["ProductTypeName"] ??= m.Key;
+            p["ProductModelName"] ??= m.Value?.ModelName;
             Store.SetProfileId(p);
             s.Profiles.Add(p);
             return p;

@@ -10,6 +10,7 @@ namespace ConfigR.Tests
     public class ControlTests
     {
         const string LivingRoom = "0A1B2C3D4E01";
+        const string StorageHeater = "5C3D00000001";
 
         /// <summary>
         /// From the main tabs: opens the product on the Products tab, connects to it (Android asks for the PIN) and
@@ -265,18 +266,25 @@ namespace ConfigR.Tests
             Assert.Equal("0000", app.HeaterValue(LivingRoom, "1027"));
         }
 
-        /// <summary>J38: in a timer mode, with advance allowed by the heater's rules, the user turns advance on.</summary>
-        [Fact]
-        public void TurnAdvanceOn()
+        /// <summary>
+        /// J38: in a timer mode the user turns advance on, allowed by the heater's rules or, for a storage heater opened
+        /// from the Control tab, by its product type; the timer mode reaches the heater first (J34).
+        /// </summary>
+        [Theory]
+        [InlineData(LivingRoom)]
+        [InlineData(StorageHeater)]
+        public void TurnAdvanceOn(string gdid)
         {
             using var server = AppSession.StartServer();
-            using var app = StartAtProductModes("\"1037\": \"000100\"");
+            using var app = gdid == LivingRoom ? StartAtProductConfiguration("\"1037\": \"000100\"") : SettingsTests.OpenStorageHeaterConfiguration();
+            app.Tap("Product Modes");
             app.Tap("Current Mode");
             app.Tap("Timer");
             app.Tap("Home All Day");
             app.Tap("Turn on now");
             app.WaitFor("Home All Day (Advanced)");
-            Assert.Equal("01", app.HeaterValue(LivingRoom, "100D"));
+            Assert.Equal("010200000000", app.HeaterValue(gdid, "1001"));
+            Assert.Equal("01", app.HeaterValue(gdid, "100D"));
         }
 
         /// <summary>J39: Check status re-reads the heater; the help page explains the modes.</summary>

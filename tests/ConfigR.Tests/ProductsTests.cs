@@ -117,7 +117,7 @@ namespace ConfigR.Tests
             app.WaitFor("Bedroom | PLXE 1000");
         }
 
-        /// <summary>J19: a new storage heater asks for its power rating, which is written to the heater.</summary>
+        /// <summary>J19: a new storage heater asks for its power rating, which is written to the heater; Advanced Settings changes it.</summary>
         [Fact]
         public void SetStorageHeaterPowerRating()
         {
@@ -132,6 +132,14 @@ namespace ConfigR.Tests
             app.Tap("Next");
             app.WaitFor("Product Added", 60);
             Assert.Equal("C409000000000000", app.HeaterValue("5C3D00000001", "000A"));
+            app.Tap("OK");
+            app.Tap("Product Configuration");
+            app.Tap("Advanced Settings");
+            app.Tap("Power Loading | 2500");
+            app.Tap("1500Wattage");
+            app.Tap("Power Loading Change");
+            app.WaitFor("Power Loading | 1500Wattage", 60);
+            Assert.Equal("DC05000000000000", app.HeaterValue("5C3D00000001", "000A"));
         }
 
         /// <summary>J20: from the Control tab a wall controller is added and linked: it holds the heater's GDID.</summary>

@@ -90,7 +90,7 @@ namespace ConfigR.Tests
             Assert.Contains("GET /api/Toolkit/GetToolkitProfiles", server.Log.ToString());
         }
 
-        /// <summary>J58: the connected heater's settings are read and saved on the server as a new profile.</summary>
+        /// <summary>J58: the connected heater's settings are read and saved on the server as a new profile, which applies back with its schedules.</summary>
         [Fact]
         public void SaveProductConfigurationAsProfile()
         {
@@ -106,6 +106,27 @@ namespace ConfigR.Tests
             app.Send("back");
             app.Tap("Tab: Profiles");
             Assert.Contains("-- RECENTLY SAVED PROFILES --", app.WaitFor("Living setup | PLXE 1000"));
+            OpenProfileMenu(app, "Living setup");
+            app.Tap("Apply profile to connected product");
+            app.Tap("Product Configuration & Schedules");
+            Assert.Contains("was applied to Living room", app.WaitFor("Profile successfully applied"));
+        }
+
+        /// <summary>J58 from a storage heater's Product configuration on the Control tab: the profile lists with its model.</summary>
+        [Fact]
+        public void SaveStorageHeaterConfigurationAsProfile()
+        {
+            using var server = AppSession.StartServer();
+            using var app = SettingsTests.OpenStorageHeaterConfiguration();
+            app.Tap("<ic_more>");
+            app.Tap("Save Configuration As a Profile");
+            app.Type("Enter profile name", "Hall store 4h");
+            app.Tap("Save Name");
+            app.WaitFor("Was added to your profiles");
+            app.Tap("OK");
+            app.Tap("<ic_arrow_back>");
+            app.Tap("Tab: Profiles");
+            app.WaitFor("Hall store 4h | Storage Heater 2000");
         }
 
         /// <summary>J59: a copy of a default profile is added to the saved profiles.</summary>

@@ -176,7 +176,7 @@ namespace ConfigR.Tests
             Assert.Equal("01", Stored(app, Al1001, "1005", "01"));
         }
 
-        /// <summary>J50: the room temperature offset is set to -1.5 °C (tenths, as a byte).</summary>
+        /// <summary>J50: the room temperature offset is set to -1.5 °C (tenths, as a byte); its tooltip explains it (J69).</summary>
         [Fact]
         public void RoomTemperatureOffset()
         {
@@ -189,6 +189,9 @@ namespace ConfigR.Tests
             app.Tap("<ic_done>");
             app.WaitFor("Room Temperature Offset | -1.5");
             Assert.Equal("F1", Stored(app, Al1001, "1019", "F1"));
+            var row = Regex.Match(app.Screen, @"^\[(\d+)\] Room Temperature Offset", RegexOptions.Multiline).Groups[1].Value;
+            app.Send($"tap {int.Parse(row) + 1}");
+            app.WaitFor("Use Room temperature offset to fine tune");
         }
 
         /// <summary>J51: a storage heater gets 3 additional charge hours.</summary>
@@ -368,7 +371,7 @@ namespace ConfigR.Tests
         }
 
         /// <summary>Adds the free storage heater SH3001 by its code and PIN from the Control tab, then opens Product configuration.</summary>
-        private static AppSession OpenStorageHeaterConfiguration()
+        internal static AppSession OpenStorageHeaterConfiguration()
         {
             var app = SignIn(null);
             app.Tap("Add new product");

@@ -1,6 +1,7 @@
 using ConfigR.Common.Constants;
 using ConfigR.Model.BluetoothParameters;
 using MobileControls.Common.Validation;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +45,7 @@ namespace ConfigR.Model
             private set => SetProperty(ref _timerMode, value);
         }
 
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public List<DayData> DayData
 		{
 			get => _dayData;

@@ -681,9 +681,6 @@ namespace ConfigR.ViewModels
                         case "5"://room temperature offset
 
                             var message = _dialogMessages.RoomTemperatureOffsetTooltip;
-                            // This assigns to the shared tooltip message object, so the changed
-                            // Detail stays for later uses of RoomTemperatureOffsetTooltip too.
-                            message.Detail = string.Format(LanguageResources.ControlledAppliance);
 
                             await ShowSimpleDialogMessage(message);
                             break;

@@ -1046,6 +1046,7 @@ namespace ConfigR.ViewModels
                         var tempProfile = new ToolkitProfile
                         {
                             ProductModelId = ToolkitAppliance.Heater.ApplianceModelId,
+                            ProductTypeName = ToolkitAppliance.Heater.ApplianceType,
                             ToolkitProfileParams = readBluetoothParamsResult.BluetoothParameters
                         };
 
