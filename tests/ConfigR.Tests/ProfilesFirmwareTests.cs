@@ -291,6 +291,7 @@ namespace ConfigR.Tests
                 app.Tap("<ic_chevron_left>");
                 app.WaitFor("Join a heating product");
                 app.Tap("<ic_chevron_right>");
+                app.WaitFor("Link your products");
                 app.Tap("<ic_chevron_right>");
                 app.Tap("Done");
                 app.WaitFor("(ControlPage)");
