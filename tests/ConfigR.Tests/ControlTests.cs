@@ -10,7 +10,6 @@ namespace ConfigR.Tests
     public class ControlTests
     {
         const string LivingRoom = "0A1B2C3D4E01";
-        const string StorageHeater = "5C3D00000001";
 
         /// <summary>
         /// From the main tabs: opens the product on the Products tab, connects to it (Android asks for the PIN) and
@@ -272,7 +271,7 @@ namespace ConfigR.Tests
         /// </summary>
         [Theory]
         [InlineData(LivingRoom)]
-        [InlineData(StorageHeater)]
+        [InlineData(SettingsTests.Sh3001)]
         public void TurnAdvanceOn(string gdid)
         {
             using var server = AppSession.StartServer();

@@ -16,7 +16,7 @@ namespace ConfigR.Tests
     public class SettingsTests
     {
         private const string Al1001 = "0A1B2C3D4E01";
-        private const string Sh3001 = "5C3D00000001";
+        internal const string Sh3001 = "5C3D00000001";
 
         // AL1001's user timer on Monday: 07:00-09:30 at 22 °C.
         private const string MondayPeriod = "{\"0A1B2C3D4E01\":{\"1002-3-0\":\"0103000700091E1600091E091E1500091E091E1500091E091E150000000000\"}}";
