@@ -15,6 +15,7 @@ namespace ConfigR.Common.Behaviors
 
         protected override void OnAttachedTo(TabbedPage tabbedPage)
         {
+            _currentPage = tabbedPage.CurrentPage;
             tabbedPage.CurrentPageChanged += TabbedPage_CurrentPageChanged;
             base.OnAttachedTo(tabbedPage);
         }
@@ -32,7 +33,7 @@ namespace ConfigR.Common.Behaviors
 
             var parameters = new Prism.Navigation.NavigationParameters();
             parameters.Add("navigationMode", Prism.Navigation.NavigationMode.New);
-            // Null on the first tab change, so only OnNavigatedTo runs then. Both calls pass
+            // Null if no tab was shown at attach, so only OnNavigatedTo runs then. Both calls pass
             // NavigationMode.New.
             if (_currentPage != null)
                 Prism.Common.PageUtilities.OnNavigatedFrom(_currentPage, parameters);
