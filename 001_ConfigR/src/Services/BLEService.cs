@@ -690,8 +690,7 @@ namespace ConfigR.Services
             {
                 try
                 {
-                    // This uses whatever token is current, which may already have expired or been
-                    // cancelled.
+                    ResetCancellationToken();
                     var bleServices = await BleDevice.TargetBleDevice.GetServicesAsync(_cancellationTokenSource.Token);
 
                     if (bleServices == null || bleServices.Count() == 0)
@@ -787,10 +786,14 @@ namespace ConfigR.Services
                                             // A write that ends with the device disconnecting
                                             // counts as success. These characteristics can make
                                             // the device drop the link. Any other exception is
-                                            // swallowed without being added to FailedParams.
+                                            // rethrown and recorded in FailedParams.
                                             if (e.Message.Contains("disconnected while"))
                                             {
                                                 updatedBluetoothParameters.Add(item);
+                                            }
+                                            else
+                                            {
+                                                throw;
                                             }
                                         }
                                         break;
@@ -837,6 +840,10 @@ namespace ConfigR.Services
                                             if (e.Message.Contains("disconnected while"))
                                             {
                                                 updatedBluetoothParameters.Add(item);
+                                            }
+                                            else
+                                            {
+                                                throw;
                                             }
                                         }
                                         break;
@@ -1024,6 +1031,7 @@ namespace ConfigR.Services
             var characteristic = BleDevice?.Characteristics?.FirstOrDefault(x => x.Id == new Guid("00001011-0000-1000-8000-00805F9B34FB"));
             if (characteristic != null)
             {
+                ResetCancellationToken();
                 byte[] bytes = await characteristic.ReadAsync(_cancellationTokenSource.Token);
                 checkErrorStatus.SetObjectFromBytes(bytes);
             }
