@@ -96,7 +96,7 @@ namespace ConfigR.Services
                 // above either returns or throws.
                 throw new TokenFetchException("Not Able to acquire token - Ask user to login");
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Web exception - Could not contact API - No Internet: " + ex.Message);
             }
@@ -158,7 +158,7 @@ namespace ConfigR.Services
 
                 throw new TokenFetchException("Not Able to acquire token - Ask user to login");
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -218,7 +218,7 @@ namespace ConfigR.Services
 
                 throw new TokenFetchException("Not Able to acquire token - Ask user to login");
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -270,7 +270,7 @@ namespace ConfigR.Services
 
                 throw new TokenFetchException("Not Able to acquire token - Ask user to login");
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -427,7 +427,7 @@ namespace ConfigR.Services
 
                 throw new TokenFetchException("Not Able to acquire token - Ask user to login");
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
