@@ -139,9 +139,16 @@ namespace ConfigR.ViewModels
                 {
                     // Disposing the dialog at the end of the using block hides the loading overlay
                     // once SignOutUser completes or throws.
-                    using (var dialog = _dialogs.Loading(LanguageResources.SigningOut, maskType: MaskType.Black))
+                    try
                     {
-                        await ((App)Application.Current).SignOutUser();
+                        using (var dialog = _dialogs.Loading(LanguageResources.SigningOut, maskType: MaskType.Black))
+                        {
+                            await ((App)Application.Current).SignOutUser();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.LogException(ex, nameof(SignOut), typeof(AccountPageViewModel).ToString());
                     }
                 });
             }
@@ -160,9 +167,8 @@ namespace ConfigR.ViewModels
             UsersName = user.FullName;
             UsersEmail = user.EmailAddress;
             // Initials take the first character of first and last name, so "Ada" and "Lovelace"
-            // give "AL". An empty first or last name makes Substring throw, which OnNavigatedTo
-            // catches and logs, leaving the properties set before it in place.
-            UsersInitials = user.FirstName.Substring(0, 1) + user.LastName.Substring(0, 1);
+            // give "AL". An empty or missing first or last name contributes no character.
+            UsersInitials = (string.IsNullOrEmpty(user.FirstName) ? string.Empty : user.FirstName.Substring(0, 1)) + (string.IsNullOrEmpty(user.LastName) ? string.Empty : user.LastName.Substring(0, 1));
         }
 
         #endregion
@@ -403,7 +409,10 @@ namespace ConfigR.ViewModels
                     await ConfigR.Common.Util.Authentication.UpdateUserInCache(loggedInUser);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Logger.LogException(ex, nameof(OnPhoneNumberReset), typeof(AccountPageViewModel).ToString());
+            }
             finally
             {
                 DependencyService.Get<IStatusBarStyleManager>().ShowStatusBar();
