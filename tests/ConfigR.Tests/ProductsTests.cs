@@ -383,16 +383,29 @@ namespace ConfigR.Tests
             }
         }
 
-        /// <summary>A rename to a name another product has is refused before the server is asked.</summary>
-        [Fact]
-        public void RenameToExistingNameRefused()
+        /// <summary>A rename to a name another product has is refused before the server is asked, also when saved from the close dialog.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RenameToExistingNameRefused(bool fromCloseDialog)
         {
             using var server = AppSession.StartServer();
             using var app = AppSession.StartAtMainTabs();
             OpenDetails(app, "Living room");
             app.Tap("<ic_more>");
             app.Tap("Rename Product");
-            Name(app, "Kitchen");
+            if (fromCloseDialog)
+            {
+                app.WaitFor("(AddProductNamePage)");
+                app.Type("Enter product name", "Kitchen");
+                app.Tap("<ic_close>");
+                app.WaitFor("Unsaved Changes");
+                app.Tap("Save Changes");
+            }
+            else
+            {
+                Name(app, "Kitchen");
+            }
             app.WaitFor("Name already exists");
             Assert.DoesNotContain("RenameProduct", server.Log.ToString());
         }

@@ -197,6 +197,23 @@ namespace ConfigR.ViewModels
                                             // Any failure while saving from the dialog is reported
                                             // here; it does not reach the command's catch, which
                                             // has already run.
+                                            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+                                            {
+                                                await ShowSimpleDialogMessage(_dialogMessages.NoInternet);
+                                                return;
+                                            }
+
+                                            if (!Appliance.ValidateProperty(nameof(Appliance.FriendlyName)))
+                                            {
+                                                return;
+                                            }
+
+                                            if (await DoesNameAlreadyExist(true))
+                                            {
+                                                await ShowSimpleDialogMessage(_dialogMessages.ApplianceNameAlreadyExists);
+                                                return;
+                                            }
+
                                             await RenameProduct();
                                         }
                                         catch (Exception ex)
