@@ -187,6 +187,7 @@ namespace ConfigR.ViewModels
                 CrossBluetoothLE.Current.Adapter.DeviceDiscovered -= BleAdapter_DeviceDiscovered;
                 CrossBluetoothLE.Current.Adapter.ScanTimeoutElapsed -= BLEAdapter_ScanTimeoutElapsed;
 
+                _alreadyDiscovered = false;
                 CrossBluetoothLE.Current.Adapter.DeviceDiscovered += BleAdapter_DeviceDiscovered;
                 CrossBluetoothLE.Current.Adapter.ScanTimeoutElapsed += BLEAdapter_ScanTimeoutElapsed;
 
@@ -251,12 +252,15 @@ namespace ConfigR.ViewModels
         /// </summary>
         private async void BleAdapter_DeviceDiscovered(object sender, DeviceEventArgs e)
         {
+            bool claimedDevice = false;
             try
             {
                 // The name is trimmed before comparing. Devices with no name never match.
                 string deviceName = e?.Device?.Name?.Trim();
                 if (deviceName != null && (deviceName == _appliance?.BleIdentifier || deviceName == _appliance?.FirmwareDetails.GetOTABleIdentifier()) && !_alreadyDiscovered)
                 {
+                    _alreadyDiscovered = true;
+                    claimedDevice = true;
                     // A name starting with "BL" marks the appliance as in bootloader mode and
                     // switches to the High connection interval before pairing.
                     if (deviceName.StartsWith("BL"))
@@ -326,8 +330,11 @@ namespace ConfigR.ViewModels
             }
             finally
             {
-                // This runs on every exit, including after a retry has started a new scan.
-                _alreadyDiscovered = false;
+                // This runs on every exit of the call that claimed the device, including after a retry has started a new scan.
+                if (claimedDevice)
+                {
+                    _alreadyDiscovered = false;
+                }
             }
         }
         
