@@ -240,6 +240,7 @@ namespace ConfigR.ViewModels
             catch (Exception ex)
             {
                 Logger.LogException(ex);
+                await this.StopUpdateWithResult(EFirmwareUpdateResult.ConnectionFailed);
             }
         }
 
