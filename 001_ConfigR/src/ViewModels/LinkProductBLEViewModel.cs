@@ -248,6 +248,7 @@ namespace ConfigR.ViewModels
                 catch (Exception ex)
                 {
                     Logger.LogException(ex, nameof(ExecuteNextCommand), typeof(LinkProductBLEViewModel).ToString());
+                    HandleError(ex, nameof(SaveAppliance), nameof(LinkProductBLEViewModel), _dialogMessages.AddAppliance_ErrorOccurredAddingAppliance);
                 }
                 finally
                 {
