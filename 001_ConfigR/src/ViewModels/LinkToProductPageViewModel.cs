@@ -169,7 +169,7 @@ namespace ConfigR.ViewModels
                 }
 
                 // 3) Update local cache with fresh results (or with best-effort empty list if that's all we have)
-                await AkavacheHelper.UpdateBlobForKey(HeatingToolkitAppPropertyNames.Products, freshListSource);
+                await AkavacheHelper.UpdateBlobForKey(HeatingToolkitAppPropertyNames.Products, freshList ?? new List<ToolkitAppliance>());
             }
             catch (Exception ex)
             {
