@@ -53,6 +53,7 @@ namespace ConfigR.ViewModels
             _apiService = apiService;
 
             NavigateBackToSettingsCommand = new Command(BackToPrivacyAndTermsPage);
+            LoggingTapCommand = new Command(ExecuteLoggingTapCommand);
 
             // Both commands wrap async work; exceptions are caught inside the methods because
             // nothing awaits the command.
