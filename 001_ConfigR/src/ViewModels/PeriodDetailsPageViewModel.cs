@@ -145,6 +145,7 @@ namespace ConfigR.ViewModels
 
                             case "Button2":
 
+                                CanNavigate = true;
                                 await SaveSchedulePeriods();
 
                                 break;
