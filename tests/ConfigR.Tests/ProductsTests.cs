@@ -142,6 +142,22 @@ namespace ConfigR.Tests
             Assert.Equal("DC05000000000000", app.HeaterValue("5C3D00000001", "000A"));
         }
 
+        /// <summary>The power rating page starts on the rating the heater holds, so Next leaves it as it was.</summary>
+        [Fact]
+        public void PowerRatingKeepsTheHeatersRating()
+        {
+            using var server = AppSession.StartServer();
+            using var app = SettingsTests.SignIn("{\"5C3D00000001\":{\"000A\":\"C409000000000000\"}}");
+            OpenAddProduct(app);
+            EnterManually(app, "5C3D00000001", "567890");
+            Pair(app, "I pressed the button", "567890");
+            Name(app, "Lounge");
+            app.WaitFor("(PowerRatingPage)");
+            app.Tap("Next");
+            app.WaitFor("Product Added", 60);
+            Assert.Equal("C409000000000000", app.HeaterValue("5C3D00000001", "000A"));
+        }
+
         /// <summary>J20: from the Control tab a wall controller is added and linked: it holds the heater's GDID.</summary>
         [Fact]
         public void LinkWallControllerFromControlTab()

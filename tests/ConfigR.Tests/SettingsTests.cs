@@ -408,7 +408,7 @@ namespace ConfigR.Tests
             return app;
         }
 
-        private static AppSession SignIn(string heaterState)
+        internal static AppSession SignIn(string heaterState)
         {
             var dataDir = Directory.CreateTempSubdirectory("configr-").FullName;
             if (heaterState != null)

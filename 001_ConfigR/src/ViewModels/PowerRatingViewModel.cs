@@ -105,11 +105,12 @@ namespace ConfigR.ViewModels
 
                             PowerRatings = new ObservableCollection<PowerLoadingItem>(ratings);
 
-                            // Preselects the rating the model marks as default, not the one read
-                            // from the appliance.
+                            // Preselects the rating read from the appliance, or the model's
+                            // default when that value is not in the list.
+                            var currentListed = PowerRatings.Any(r => r.Rating == PowerLoadingParameter.Element1Power);
                             foreach (var rating in PowerRatings)
                             {
-                                rating.IsSelected = rating.isDefault;
+                                rating.IsSelected = currentListed ? rating.Rating == PowerLoadingParameter.Element1Power : rating.isDefault;
                             }
 
                         }
