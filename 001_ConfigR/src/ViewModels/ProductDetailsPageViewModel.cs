@@ -1051,7 +1051,7 @@ namespace ConfigR.ViewModels
             {
                 try
                 {
-                    if (IsWallControllerLinked)
+                    if (IsCurrentlyConnectedOverBLE)
                     {
                         CommonDialogConfig commonDialogConfig = new CommonDialogConfig(LanguageResources.LinkingAWallControllerDisconnectTitle, LanguageResources.LinkingAWallControllerDisconnectDetail, "", nameof(ExecuteLinkProductCommand));
                         
