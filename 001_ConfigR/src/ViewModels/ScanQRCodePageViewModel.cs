@@ -79,12 +79,18 @@ namespace ConfigR.ViewModels
         }
 
         /// <summary>
-        /// Not guarded by CanNavigate, so several results delivered in quick succession can each
-        /// request a back navigation.
+        /// Guarded by CanNavigate, so several results delivered in quick succession request only
+        /// one back navigation.
         /// </summary>
         private async void ExecuteScanCommand(ZXing.Result obj)
         {
-            await NavigationService.GoBackAsync(new NavigationParameters() { { "qr_code", obj.Text } });
+            if (!CanNavigate)
+                return;
+
+            CanNavigate = false;
+            var result = await NavigationService.GoBackAsync(new NavigationParameters() { { "qr_code", obj.Text } });
+            if (!result.Success)
+                CanNavigate = true;
         }
 
         private async void ExecuteBackCommand(object obj)
