@@ -717,7 +717,7 @@ namespace ConfigR.ViewModels
                                 {
                                     {"pageTitle", LanguageResources.ProfileApplied},
                                     {"subtitle", SelectedProfile.Name},
-                                    {"body", LanguageResources.WasAppliedTo + " " + toolkitAppliance.HeaterFriendlyName},
+                                    {"body", LanguageResources.WasAppliedTo + " " + toolkitAppliance?.HeaterFriendlyName},
                                     {"buttonText", LanguageResources.OKUppercase},
                                     {"paramsToPassOn", new NavigationParameters {{"loadFromCache", true}, {"readProfileFromAppliance", true}}}
                                 };
