@@ -82,7 +82,7 @@ namespace ConfigR.Droid.DependancyObjects
 
                 // None→Bonding→None ends the loop as a failure, and None→Bonding→Bonded ends it as
                 // a success.
-                while (!((nativeDevice.BondState == Bond.None && previousState == Bond.Bonding) || nativeDevice.BondState == Bond.Bonded))
+                while (ret && !((nativeDevice.BondState == Bond.None && previousState == Bond.Bonding) || nativeDevice.BondState == Bond.Bonded))
                 {
                     previousState = nativeDevice.BondState;
                     Logger.LogEvent($"Continuing bond check. Bond state: {nativeDevice.BondState}: Result:{ret}.", nameof(CreateBond), nameof(BluetoothExtension));
