@@ -68,7 +68,7 @@ namespace ConfigR.Services
                     }
                 }
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Web exception - Could not contact API - No Internet: " + ex.Message);
             }
@@ -115,7 +115,7 @@ namespace ConfigR.Services
                     }
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -153,7 +153,7 @@ namespace ConfigR.Services
                     }
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
@@ -191,7 +191,7 @@ namespace ConfigR.Services
                     }
                 }
             }
-            catch (WebException)
+            catch (Exception ex) when (ex is WebException || ex is HttpRequestException)
             {
                 throw new NoInternetException("Could not contact API - No Internet");
             }
