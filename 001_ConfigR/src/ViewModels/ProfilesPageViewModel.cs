@@ -556,7 +556,7 @@ namespace ConfigR.ViewModels
                             {
                                 { "pageTitle", LanguageResources.ProfileApplied },
                                 { "subtitle", SelectedProfile.Name },
-                                { "body", $"{LanguageResources.WasAppliedTo} {appliance.HeaterFriendlyName}" },
+                                { "body", $"{LanguageResources.WasAppliedTo} {appliance?.HeaterFriendlyName}" },
                                 { "buttonText", LanguageResources.OKUppercase },
                                 { "paramsToPassOn", new NavigationParameters { { "loadFromCache", true } } },
                             };
