@@ -11,7 +11,7 @@ namespace ConfigR.Tests
     /// <summary>The account jobs: terms, country, password, phone, support, profile, sign-out, legal, deletion, logging, app info, update.</summary>
     public class AccountTests
     {
-        /// <summary>J03: a user who has not accepted the terms accepts them and reaches the app; the server records it.</summary>
+        /// <summary>A user who has not accepted the terms accepts them and reaches the app; the server records it.</summary>
         [Fact]
         public void AcceptingTermsReachesMainTabs()
         {
@@ -23,7 +23,7 @@ namespace ConfigR.Tests
             WaitForLog(server, "POST /api/Identity/AcceptTermsAndConditions -> 200");
         }
 
-        /// <summary>J03: declining the terms signs out: the login page shows, and after a restart it shows again.</summary>
+        /// <summary>Declining the terms signs out: the login page shows, and after a restart it shows again.</summary>
         [Fact]
         public void DecliningTermsSignsOut()
         {
@@ -56,7 +56,7 @@ namespace ConfigR.Tests
             Assert.Contains("Login details are incorrect", app.WaitFor("Couldn't log in"));
         }
 
-        /// <summary>J01: a signed-in user restarting the app goes straight to the main tabs.</summary>
+        /// <summary>A signed-in user restarting the app goes straight to the main tabs.</summary>
         [Fact]
         public void CachedUserRestartGoesToMainTabs()
         {
@@ -74,7 +74,7 @@ namespace ConfigR.Tests
             Assert.DoesNotContain("(InfoCardPage)", app.Output);
         }
 
-        /// <summary>J01/J09: on resume the account is checked again; one deleted meanwhile on another phone is signed out.</summary>
+        /// <summary>On resume the account is checked again; one deleted meanwhile on another phone is signed out.</summary>
         [Fact]
         public void AccountDeletedElsewhereIsSignedOutOnResume()
         {
@@ -102,7 +102,7 @@ namespace ConfigR.Tests
             app.WaitFor("(LoginSignupPage)");
         }
 
-        /// <summary>J04: a country chosen in the login help menu is kept, so sign-in needs no country choice.</summary>
+        /// <summary>A country chosen in the login help menu is kept, so sign-in needs no country choice.</summary>
         [Fact]
         public void CountryChosenBeforeSignInIsKept()
         {
@@ -120,7 +120,7 @@ namespace ConfigR.Tests
             Assert.DoesNotContain("(DialogCountryPicker)", app.Output.Substring(start));
         }
 
-        /// <summary>J05: the password is reset from the login help menu; the user signs in with the new one.</summary>
+        /// <summary>The password is reset from the login help menu; the user signs in with the new one.</summary>
         [Fact]
         public void PasswordResetLetsUserSignInWithNewPassword()
         {
@@ -139,7 +139,7 @@ namespace ConfigR.Tests
             app.WaitFor("(InfoCardPage)");
         }
 
-        /// <summary>J06: the phone number is changed from the Account tab; the new number reaches the API.</summary>
+        /// <summary>The phone number is changed from the Account tab; the new number reaches the API.</summary>
         [Fact]
         public void PhoneNumberChangeFromAccountReachesServer()
         {
@@ -154,7 +154,7 @@ namespace ConfigR.Tests
             WaitForLog(server, "POST /api/Identity/UpdatePhoneNumber -> 200");
         }
 
-        /// <summary>J07: the support link of the login help menu opens the support website.</summary>
+        /// <summary>The support link of the login help menu opens the support website.</summary>
         [Fact]
         public void SupportLinkOpensWebsite()
         {
@@ -165,7 +165,7 @@ namespace ConfigR.Tests
             app.WaitFor("[browser] https://www.vendor-eu.example/content/kontakt-0");
         }
 
-        /// <summary>J08: a changed first name is saved to the server and shown on the Account tab.</summary>
+        /// <summary>A changed first name is saved to the server and shown on the Account tab.</summary>
         [Fact]
         public void EditedNameShowsOnAccount()
         {
@@ -179,7 +179,7 @@ namespace ConfigR.Tests
             WaitForLog(server, "POST /api/Identity/EditProfile -> 200");
         }
 
-        /// <summary>J08: moving from a social-only country to another kind warns, saves and signs the user out.</summary>
+        /// <summary>Moving from a social-only country to another kind warns, saves and signs the user out.</summary>
         [Fact]
         public void CountryChangeToOtherLoginKindSignsOut()
         {
@@ -197,7 +197,7 @@ namespace ConfigR.Tests
             WaitForLog(server, "POST /api/Identity/EditProfile -> 200");
         }
 
-        /// <summary>J09: the user confirms signing out, sees the login page, and a restart shows it again.</summary>
+        /// <summary>The user confirms signing out, sees the login page, and a restart shows it again.</summary>
         [Fact]
         public void SignOutReturnsToLogin()
         {
@@ -211,7 +211,7 @@ namespace ConfigR.Tests
             });
         }
 
-        /// <summary>J10: the legal documents open in the browser; a service user is offered no account deletion.</summary>
+        /// <summary>The legal documents open in the browser; a service user is offered no account deletion.</summary>
         [Fact]
         public void LegalDocumentsOpenInBrowser()
         {
@@ -228,7 +228,7 @@ namespace ConfigR.Tests
             app.WaitFor("[browser] https://www.vendor.example/iot/cookie-policy");
         }
 
-        /// <summary>J11: a consumer deletes the account: the server deletes it, the app signs out and the old login fails.</summary>
+        /// <summary>A consumer deletes the account: the server deletes it, the app signs out and the old login fails.</summary>
         [Fact]
         public void DeletedAccountIsSignedOutAndGone()
         {
@@ -246,7 +246,7 @@ namespace ConfigR.Tests
             app.WaitFor("Couldn't log in");
         }
 
-        /// <summary>J12: the logging consent is switched on and saved; it reaches the server and shows when reopened.</summary>
+        /// <summary>The logging consent is switched on and saved; it reaches the server and shows when reopened.</summary>
         [Fact]
         public void LoggingConsentIsSaved()
         {
@@ -262,7 +262,7 @@ namespace ConfigR.Tests
             app.WaitFor("[x]");
         }
 
-        /// <summary>J13: App info shows the version; five quick taps hide the environment overlay.</summary>
+        /// <summary>App info shows the version; five quick taps hide the environment overlay.</summary>
         [Fact]
         public void FiveTapsOnAppInfoHideEnvironmentOverlay()
         {
@@ -279,7 +279,7 @@ namespace ConfigR.Tests
             Assert.DoesNotContain("LOCAL", app.WaitFor("v 1.0.0 |"));
         }
 
-        /// <summary>J14: when the server asks for a newer app, the app shows only the update page, whose button opens the store.</summary>
+        /// <summary>When the server asks for a newer app, the app shows only the update page, whose button opens the store.</summary>
         [Fact]
         public void OutdatedAppGoesToUpdatePage()
         {

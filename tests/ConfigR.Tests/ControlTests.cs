@@ -109,7 +109,7 @@ namespace ConfigR.Tests
             return app;
         }
 
-        /// <summary>J29: the user connects to a product from its details page; the phone's time reaches the heater.</summary>
+        /// <summary>The user connects to a product from its details page; the phone's time reaches the heater.</summary>
         [Fact]
         public void ConnectToProduct()
         {
@@ -120,7 +120,7 @@ namespace ConfigR.Tests
             Assert.Contains("POST /api/Toolkit/UpdateFirmwareVersion -> 200", server.Log.ToString());
         }
 
-        /// <summary>J30: Disconnect on the details page ends the connection; the Control tab is empty again.</summary>
+        /// <summary>Disconnect on the details page ends the connection; the Control tab is empty again.</summary>
         [Fact]
         public void DisconnectFromProduct()
         {
@@ -135,7 +135,7 @@ namespace ConfigR.Tests
             app.WaitFor("NO PRODUCTS CONNECTED");
         }
 
-        /// <summary>J31: the heater goes out of range while the user works on it; when it is back the app reconnects.</summary>
+        /// <summary>The heater goes out of range while the user works on it; when it is back the app reconnects.</summary>
         [Fact]
         public void RecoverLostConnection()
         {
@@ -149,7 +149,7 @@ namespace ConfigR.Tests
             Assert.Equal(2, Regex.Matches(app.Log.ToString(), "Paired with BLE Device: AL1001").Count);
         }
 
-        /// <summary>J32: the Control tab shows the connected product.</summary>
+        /// <summary>The Control tab shows the connected product.</summary>
         [Fact]
         public void ControlTabShowsConnectedProduct()
         {
@@ -165,7 +165,7 @@ namespace ConfigR.Tests
             Assert.Contains("AL1001", screen);
         }
 
-        /// <summary>J33: product configuration reads the heater and lists its sections.</summary>
+        /// <summary>Product configuration reads the heater and lists its sections.</summary>
         [Fact]
         public void OpenProductConfiguration()
         {
@@ -177,7 +177,7 @@ namespace ConfigR.Tests
         }
 
         /// <summary>
-        /// J34: each mode of the menu reaches the heater as its mode bytes [mode, timer mode, 0, 0, 0, 0] (0x1001),
+        /// Each mode of the menu reaches the heater as its mode bytes [mode, timer mode, 0, 0, 0, 0] (0x1001),
         /// ends boost (0x1027 = 0) and sets the mode's temperature (0x1023; none for a timer).
         /// </summary>
         [Theory]
@@ -200,7 +200,7 @@ namespace ConfigR.Tests
             Assert.Equal(temperature, app.HeaterValue(LivingRoom, "1023"));
         }
 
-        /// <summary>J35: in Manual the user types a new temperature and saves it.</summary>
+        /// <summary>In Manual the user types a new temperature and saves it.</summary>
         [Fact]
         public void SetManualTemperature()
         {
@@ -217,7 +217,7 @@ namespace ConfigR.Tests
             Assert.Equal("1900", app.HeaterValue(LivingRoom, "1023"));
         }
 
-        /// <summary>J36: in Away the user sets 12 °C until a later day at 18:30.</summary>
+        /// <summary>In Away the user sets 12 °C until a later day at 18:30.</summary>
         [Fact]
         public void SetAwayTemperatureAndEnd()
         {
@@ -243,7 +243,7 @@ namespace ConfigR.Tests
             Assert.Equal("010500", app.HeaterValue(LivingRoom, "1001").Substring(0, 6));
         }
 
-        /// <summary>J37: with boost enabled for 90 minutes the user starts it, shortens it to 30 minutes at 19 °C, then stops it.</summary>
+        /// <summary>With boost enabled for 90 minutes the user starts it, shortens it to 30 minutes at 19 °C, then stops it.</summary>
         [Fact]
         public void BoostStartAdjustStop()
         {
@@ -266,8 +266,8 @@ namespace ConfigR.Tests
         }
 
         /// <summary>
-        /// J38: in a timer mode the user turns advance on, allowed by the heater's rules or, for a storage heater opened
-        /// from the Control tab, by its product type; the timer mode reaches the heater first (J34).
+        /// In a timer mode the user turns advance on, allowed by the heater's rules or, for a storage heater opened
+        /// from the Control tab, by its product type; the timer mode reaches the heater first.
         /// </summary>
         [Theory]
         [InlineData(LivingRoom)]
@@ -286,7 +286,7 @@ namespace ConfigR.Tests
             Assert.Equal("01", app.HeaterValue(gdid, "100D"));
         }
 
-        /// <summary>J39: Check status re-reads the heater; the help page explains the modes.</summary>
+        /// <summary>Check status re-reads the heater; the help page explains the modes.</summary>
         [Fact]
         public void RefreshStatusAndModeHelp()
         {

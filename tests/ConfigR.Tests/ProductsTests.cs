@@ -57,7 +57,7 @@ namespace ConfigR.Tests
             app.WaitFor("(ProductDetailsPage)");
         }
 
-        /// <summary>J15: the Products tab lists the account's products at its first visit; the search filters them.</summary>
+        /// <summary>The Products tab lists the account's products at its first visit; the search filters them.</summary>
         [Fact]
         public void BrowseAndSearchProducts()
         {
@@ -74,7 +74,7 @@ namespace ConfigR.Tests
             Assert.DoesNotContain("Kitchen", screen);
         }
 
-        /// <summary>J16: a product row opens its details; its wall-controller row opens the wall controller's.</summary>
+        /// <summary>A product row opens its details; its wall-controller row opens the wall controller's.</summary>
         [Fact]
         public void OpenProductDetails()
         {
@@ -88,7 +88,7 @@ namespace ConfigR.Tests
             Assert.Contains("Living room | PLXE 1000", screen);
         }
 
-        /// <summary>J17: the GDID and PIN typed by hand are verified by the server; the product is then to be connected.</summary>
+        /// <summary>The GDID and PIN typed by hand are verified by the server; the product is then to be connected.</summary>
         [Fact]
         public void IdentifyProductByManualEntry()
         {
@@ -101,7 +101,7 @@ namespace ConfigR.Tests
             Assert.Contains("POST /api/Toolkit/VerifyApplianceIdAndCode -> 200", server.Log.ToString());
         }
 
-        /// <summary>J18: a product found by its QR code is paired with its PIN, named and saved to the account.</summary>
+        /// <summary>A product found by its QR code is paired with its PIN, named and saved to the account.</summary>
         [Fact]
         public void AddProductByQrCode()
         {
@@ -117,7 +117,7 @@ namespace ConfigR.Tests
             app.WaitFor("Bedroom | PLXE 1000");
         }
 
-        /// <summary>J19: a new storage heater asks for its power rating, which is written to the heater; Advanced Settings changes it.</summary>
+        /// <summary>A new storage heater asks for its power rating, which is written to the heater; Advanced Settings changes it.</summary>
         [Fact]
         public void SetStorageHeaterPowerRating()
         {
@@ -158,7 +158,7 @@ namespace ConfigR.Tests
             Assert.Equal("C409000000000000", app.HeaterValue("5C3D00000001", "000A"));
         }
 
-        /// <summary>J20: from the Control tab a wall controller is added and linked: it holds the heater's GDID.</summary>
+        /// <summary>From the Control tab a wall controller is added and linked: it holds the heater's GDID.</summary>
         [Fact]
         public void LinkWallControllerFromControlTab()
         {
@@ -184,7 +184,7 @@ namespace ConfigR.Tests
             Assert.StartsWith("00024E3D2C1B0A", app.HeaterValue("7E2F00000002", "1034"));
         }
 
-        /// <summary>J21: a product claimed by someone else: the request goes to its owner, whose e-mail shows masked.</summary>
+        /// <summary>A product claimed by someone else: the request goes to its owner, whose e-mail shows masked.</summary>
         [Fact]
         public void RequestOwnershipOfClaimedProduct()
         {
@@ -198,7 +198,7 @@ namespace ConfigR.Tests
             Assert.Contains("Ownership of 0A1B2C3D4E03 requested by service@example.com", server.Log.ToString());
         }
 
-        /// <summary>J22: the connected product is claimed from its details.</summary>
+        /// <summary>The connected product is claimed from its details.</summary>
         [Fact]
         public void ClaimConnectedProduct()
         {
@@ -212,7 +212,7 @@ namespace ConfigR.Tests
             Assert.Contains("POST /api/Toolkit/ClaimProduct -> 200", server.Log.ToString());
         }
 
-        /// <summary>J23: Release from the Products menu lists the claimed products and releases the chosen one.</summary>
+        /// <summary>Release from the Products menu lists the claimed products and releases the chosen one.</summary>
         [Fact]
         public void ReleaseSelectedProducts()
         {
@@ -233,7 +233,7 @@ namespace ConfigR.Tests
             Assert.Contains("POST /api/Toolkit/ReleaseProduct -> 200", server.Log.ToString());
         }
 
-        /// <summary>J24: Clear product list removes the chosen products from the account.</summary>
+        /// <summary>Clear product list removes the chosen products from the account.</summary>
         [Fact]
         public void RemoveProducts()
         {
@@ -255,7 +255,7 @@ namespace ConfigR.Tests
             Assert.DoesNotContain("Kitchen", app.WaitFor("1 Product"));
         }
 
-        /// <summary>J25: a claimed product is handed to another user by e-mail.</summary>
+        /// <summary>A claimed product is handed to another user by e-mail.</summary>
         [Fact]
         public void TransferOwnershipByEmail()
         {
@@ -272,7 +272,7 @@ namespace ConfigR.Tests
             Assert.Contains("POST /api/Toolkit/TransferOwnership -> 200", server.Log.ToString());
         }
 
-        /// <summary>J26: a product is renamed from its details menu.</summary>
+        /// <summary>A product is renamed from its details menu.</summary>
         [Fact]
         public void RenameProduct()
         {
@@ -288,7 +288,7 @@ namespace ConfigR.Tests
             app.WaitFor("Study\n[2] <ic_more>");
         }
 
-        /// <summary>J27: unlinking connects to the wall controller, tells the server, and clears the link on the wall controller.</summary>
+        /// <summary>Unlinking connects to the wall controller, tells the server, and clears the link on the wall controller.</summary>
         [Fact]
         public void UnlinkHeaterFromWallController()
         {
@@ -305,7 +305,7 @@ namespace ConfigR.Tests
             app.WaitFor("No wall controller linked");
         }
 
-        /// <summary>J28: the Control tab's product row opens its information, with the firmware read from the heater.</summary>
+        /// <summary>The Control tab's product row opens its information, with the firmware read from the heater.</summary>
         [Fact]
         public void ProductInformationPopup()
         {

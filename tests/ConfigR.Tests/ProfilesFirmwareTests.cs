@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ConfigR.Tests
 {
-    /// <summary>Profiles (J57-J63), firmware update (J64), fault, diagnostics and support (J65-J67), info and help (J68-J69).</summary>
+    /// <summary>Profiles, firmware update, fault, diagnostics and support, info and help.</summary>
     public class ProfilesFirmwareTests
     {
         /// <summary>Signs the service user in and connects to a seed heater from its Products row, typing its PIN on Android's pairing request.</summary>
@@ -75,7 +75,7 @@ namespace ConfigR.Tests
 
         private static string HeaterState(AppSession app) => File.ReadAllText(Path.Combine(app.DataDir, "ble-heaters.json"));
 
-        /// <summary>J57: the Profiles tab lists the server's default profiles; applying one needs a connected product.</summary>
+        /// <summary>The Profiles tab lists the server's default profiles; applying one needs a connected product.</summary>
         [Fact]
         public void ProfilesTabListsDefaultProfiles()
         {
@@ -90,7 +90,7 @@ namespace ConfigR.Tests
             Assert.Contains("GET /api/Toolkit/GetToolkitProfiles", server.Log.ToString());
         }
 
-        /// <summary>J58: the connected heater's settings are read and saved on the server as a new profile, which applies back with its schedules.</summary>
+        /// <summary>The connected heater's settings are read and saved on the server as a new profile, which applies back with its schedules.</summary>
         [Fact]
         public void SaveProductConfigurationAsProfile()
         {
@@ -112,7 +112,7 @@ namespace ConfigR.Tests
             Assert.Contains("was applied to Living room", app.WaitFor("Profile successfully applied"));
         }
 
-        /// <summary>J58 from a storage heater's Product configuration on the Control tab: the profile lists with its model.</summary>
+        /// <summary>Saved from a storage heater's Product configuration on the Control tab, the profile lists with its model.</summary>
         [Fact]
         public void SaveStorageHeaterConfigurationAsProfile()
         {
@@ -129,7 +129,7 @@ namespace ConfigR.Tests
             app.WaitFor("Hall store 4h | Storage Heater 2000");
         }
 
-        /// <summary>J59: a copy of a default profile is added to the saved profiles.</summary>
+        /// <summary>A copy of a default profile is added to the saved profiles.</summary>
         [Fact]
         public void CopyProfile()
         {
@@ -140,7 +140,7 @@ namespace ConfigR.Tests
             Assert.Contains("POST /api/Toolkit/AddToolkitProfile", server.Log.ToString());
         }
 
-        /// <summary>J60: a saved profile is renamed on the server and in the list.</summary>
+        /// <summary>A saved profile is renamed on the server and in the list.</summary>
         [Fact]
         public void RenameProfile()
         {
@@ -158,7 +158,7 @@ namespace ConfigR.Tests
             Assert.DoesNotContain("Old name", app.WaitFor("New name | PLXE 1000"));
         }
 
-        /// <summary>J61: a default profile opens read-only; a saved one is edited and saved to the server.</summary>
+        /// <summary>A default profile opens read-only; a saved one is edited and saved to the server.</summary>
         [Fact]
         public void ViewDefaultAndEditSavedProfile()
         {
@@ -188,7 +188,7 @@ namespace ConfigR.Tests
             Assert.Contains("Disabled", app.WaitFor("Adaptive Start"));
         }
 
-        /// <summary>J62: a profile of the connected heater's model is written to the heater.</summary>
+        /// <summary>A profile of the connected heater's model is written to the heater.</summary>
         [Fact]
         public void ApplyProfileToConnectedProduct()
         {
@@ -202,7 +202,7 @@ namespace ConfigR.Tests
             Assert.Contains("\"1008\": \"01\"", HeaterState(app));
         }
 
-        /// <summary>J63: one saved profile is deleted from its menu, another from the Delete profiles selection.</summary>
+        /// <summary>One saved profile is deleted from its menu, another from the Delete profiles selection.</summary>
         [Fact]
         public void DeleteProfiles()
         {
@@ -227,7 +227,7 @@ namespace ConfigR.Tests
             Assert.Equal(2, Regex.Matches(server.Log.ToString(), "POST /api/Toolkit/RemoveToolkitProfiles -> 200").Count);
         }
 
-        /// <summary>J64: the firmware is sent to the heater's bootloader; after the heater reconnects it runs the new version.</summary>
+        /// <summary>The firmware is sent to the heater's bootloader; after the heater reconnects it runs the new version.</summary>
         [Fact]
         public void UpdateProductFirmware()
         {
@@ -240,7 +240,7 @@ namespace ConfigR.Tests
             Assert.Contains("\"Success\":true", server.Log.ToString());
         }
 
-        /// <summary>J65: the fault a heater reports opens its description and the steps to fix it.</summary>
+        /// <summary>The fault a heater reports opens its description and the steps to fix it.</summary>
         [Fact]
         public void ProductFaultShowsHowToFixIt()
         {
@@ -252,7 +252,7 @@ namespace ConfigR.Tests
             Assert.Contains("Check the room sensor connection to the PCB.", screen);
         }
 
-        /// <summary>J66: the diagnostic report shows what the heater measures and runs.</summary>
+        /// <summary>The diagnostic report shows what the heater measures and runs.</summary>
         [Fact]
         public void DiagnosticReport()
         {
@@ -265,7 +265,7 @@ namespace ConfigR.Tests
             Assert.Matches(@"UI Version\n2\.0\n", screen);
         }
 
-        /// <summary>J67: the support page tells of the firmware update and opens the product's help page.</summary>
+        /// <summary>The support page tells of the firmware update and opens the product's help page.</summary>
         [Fact]
         public void ProductSupportPage()
         {
@@ -277,7 +277,7 @@ namespace ConfigR.Tests
             app.WaitFor("[browser] https://");
         }
 
-        /// <summary>J68: the intro cards show once, after the first sign-in, and page back and forth.</summary>
+        /// <summary>The intro cards show once, after the first sign-in, and page back and forth.</summary>
         [Fact]
         public void IntroCardsShowOnce()
         {
@@ -302,7 +302,7 @@ namespace ConfigR.Tests
             Assert.DoesNotContain("(InfoCardPage)", again.Output);
         }
 
-        /// <summary>J69: a setting's tooltip explains it, and "Learn more" opens its info page.</summary>
+        /// <summary>A setting's tooltip explains it, and "Learn more" opens its info page.</summary>
         [Fact]
         public void TooltipAndInfoPage()
         {

@@ -9,7 +9,7 @@ using Xunit;
 namespace ConfigR.Tests
 {
     /// <summary>
-    /// Schedules and settings (J40-J56): a seed heater is connected from the Products tab, Android's pairing
+    /// Schedules and settings: a seed heater is connected from the Products tab, Android's pairing
     /// request is answered with its PIN, and Product configuration is opened; what the heater stored is read
     /// from &lt;DataDir&gt;/ble-heaters.json.
     /// </summary>
@@ -21,7 +21,7 @@ namespace ConfigR.Tests
         // AL1001's user timer on Monday: 07:00-09:30 at 22 °C.
         private const string MondayPeriod = "{\"0A1B2C3D4E01\":{\"1002-3-0\":\"0103000700091E1600091E091E1500091E091E1500091E091E150000000000\"}}";
 
-        /// <summary>J40: the user timer opens on the periods the heater holds for the day tapped.</summary>
+        /// <summary>The user timer opens on the periods the heater holds for the day tapped.</summary>
         [Fact]
         public void OpenScheduleShowsTheDaysPeriods()
         {
@@ -31,7 +31,7 @@ namespace ConfigR.Tests
             Assert.Contains("07:00 - 09:30 | 22 | °C", screen);
         }
 
-        /// <summary>J41: a period is added, its end changed and deleted again; nothing reaches the heater before saving.</summary>
+        /// <summary>A period is added, its end changed and deleted again; nothing reaches the heater before saving.</summary>
         [Fact]
         public void AddEditAndDeleteSchedulePeriod()
         {
@@ -48,7 +48,7 @@ namespace ConfigR.Tests
             Assert.Null(Stored(app, Al1001, "1002-3-0"));
         }
 
-        /// <summary>J42: Monday's plan is copied to Tuesday and Wednesday.</summary>
+        /// <summary>Monday's plan is copied to Tuesday and Wednesday.</summary>
         [Fact]
         public void CopyDayPlanToOtherDays()
         {
@@ -63,7 +63,7 @@ namespace ConfigR.Tests
             Assert.Contains("07:00 - 09:30 | 22", app.WaitFor("Wednesday"));
         }
 
-        /// <summary>J43: saving writes the day to the heater's schedule characteristic.</summary>
+        /// <summary>Saving writes the day to the heater's schedule characteristic.</summary>
         [Fact]
         public void SaveScheduleWritesTheHeater()
         {
@@ -76,7 +76,7 @@ namespace ConfigR.Tests
             Assert.Equal("0103000700091E1600091E091E1500091E091E1500091E091E150000000000", Stored(app, Al1001, "1002-3-0", "0103000700091E1600091E091E1500091E091E1500091E091E150000000000"));
         }
 
-        /// <summary>J44: the user timer goes back to its factory default (06:00-08:00 and 17:00-22:00 on weekdays).</summary>
+        /// <summary>The user timer goes back to its factory default (06:00-08:00 and 17:00-22:00 on weekdays).</summary>
         [Fact]
         public void ResetScheduleToDefault()
         {
@@ -91,7 +91,7 @@ namespace ConfigR.Tests
             Assert.Equal("01030006000800150011001600150016001600150016001600150000000000", Stored(app, Al1001, "1002-3-0", "01030006000800150011001600150016001600150016001600150000000000"));
         }
 
-        /// <summary>J45: a storage heater's charge period is added and saved.</summary>
+        /// <summary>A storage heater's charge period is added and saved.</summary>
         [Fact]
         public void StorageHeaterChargePeriodIsSaved()
         {
@@ -110,7 +110,7 @@ namespace ConfigR.Tests
             Assert.Equal("001E071E071E071E071E071E071E071E", Stored(app, Sh3001, "101C", "001E071E071E071E071E071E071E071E"));
         }
 
-        /// <summary>J46: each general feature switch is written to its characteristic.</summary>
+        /// <summary>Each general feature switch is written to its characteristic.</summary>
         [Fact]
         public void GeneralFeatureSwitches()
         {
@@ -130,7 +130,7 @@ namespace ConfigR.Tests
             Assert.Equal("000000", Stored(app, Al1001, "0005", "000000"));
         }
 
-        /// <summary>J47: with setback on, its temperature is set to 12 °C.</summary>
+        /// <summary>With setback on, its temperature is set to 12 °C.</summary>
         [Fact]
         public void SetbackTemperature()
         {
@@ -146,7 +146,7 @@ namespace ConfigR.Tests
             Assert.Equal("010C", Stored(app, Al1001, "1016", "010C"));
         }
 
-        /// <summary>J48: the maximum setpoint is lowered to 25 °C; the range is written with its minimum.</summary>
+        /// <summary>The maximum setpoint is lowered to 25 °C; the range is written with its minimum.</summary>
         [Fact]
         public void MaximumTemperature()
         {
@@ -161,7 +161,7 @@ namespace ConfigR.Tests
             Assert.Equal("07001900", Stored(app, Al1001, "1006", "07001900"));
         }
 
-        /// <summary>J49: Fahrenheit is chosen; the range shows in °F.</summary>
+        /// <summary>Fahrenheit is chosen; the range shows in °F.</summary>
         [Fact]
         public void TemperatureUnitFahrenheit()
         {
@@ -176,7 +176,7 @@ namespace ConfigR.Tests
             Assert.Equal("01", Stored(app, Al1001, "1005", "01"));
         }
 
-        /// <summary>J50: the room temperature offset is set to -1.5 °C (tenths, as a byte); its tooltip explains it (J69).</summary>
+        /// <summary>The room temperature offset is set to -1.5 °C (tenths, as a byte); its tooltip explains it.</summary>
         [Fact]
         public void RoomTemperatureOffset()
         {
@@ -194,7 +194,7 @@ namespace ConfigR.Tests
             app.WaitFor("Use Room temperature offset to fine tune");
         }
 
-        /// <summary>J51: a storage heater gets 3 additional charge hours.</summary>
+        /// <summary>A storage heater gets 3 additional charge hours.</summary>
         [Fact]
         public void AdditionalChargeHours()
         {
@@ -207,7 +207,7 @@ namespace ConfigR.Tests
             Assert.Equal("03", Stored(app, Sh3001, "101E", "03"));
         }
 
-        /// <summary>J52: a storage heater is switched to slave (charge controller) mode.</summary>
+        /// <summary>A storage heater is switched to slave (charge controller) mode.</summary>
         [Fact]
         public void SlaveHeaterMode()
         {
@@ -219,7 +219,7 @@ namespace ConfigR.Tests
             Assert.Equal("01", Stored(app, Sh3001, "101D", "01"));
         }
 
-        /// <summary>J53: a factory reset brings a changed setting back to the factory value.</summary>
+        /// <summary>A factory reset brings a changed setting back to the factory value.</summary>
         [Fact]
         public void FactoryReset()
         {
@@ -233,7 +233,7 @@ namespace ConfigR.Tests
             Assert.Null(Stored(app, Al1001, "1016", null));
         }
 
-        /// <summary>J54: the boost temperature lock (on by default) is switched off; the function rule keeps the other two locks.</summary>
+        /// <summary>The boost temperature lock (on by default) is switched off; the function rule keeps the other two locks.</summary>
         [Fact]
         public void UnlockBoostTemperature()
         {
@@ -246,7 +246,7 @@ namespace ConfigR.Tests
             Assert.Equal("010000", Stored(app, Al1001, "1037", "010000"));
         }
 
-        /// <summary>J55: the PIN lock is turned off through the security handshake; the app reconnects.</summary>
+        /// <summary>The PIN lock is turned off through the security handshake; the app reconnects.</summary>
         [Fact]
         public void TurnPinLockOff()
         {
@@ -259,7 +259,7 @@ namespace ConfigR.Tests
             Assert.Contains("PIN Lock\nDisabled", app.Screen.Replace("\r", ""));
         }
 
-        /// <summary>J56: boost is allowed, for at most 2 hours, at 23 °C.</summary>
+        /// <summary>Boost is allowed, for at most 2 hours, at 23 °C.</summary>
         [Fact]
         public void ConfigureBoost()
         {
@@ -280,7 +280,7 @@ namespace ConfigR.Tests
             Assert.Equal("1700", Stored(app, Al1001, "1028", "1700"));
         }
 
-        /// <summary>J41 checks: a period may not end before it starts, be empty or overlap another; touching is allowed.</summary>
+        /// <summary>A period may not end before it starts, be empty or overlap another; touching is allowed.</summary>
         [Theory]
         [InlineData("06:00", "05:00", "End time cannot be before start time.")]
         [InlineData("08:00", "08:00", "Start and end times cannot be equal")]
@@ -294,7 +294,7 @@ namespace ConfigR.Tests
             Assert.Contains(shown, app.WaitFor(shown));
         }
 
-        /// <summary>J41 limit: a day holds at most four periods; then Add period is gone.</summary>
+        /// <summary>A day holds at most four periods; then Add period is gone.</summary>
         [Fact]
         public void FourPeriodsIsTheLimit()
         {
@@ -305,7 +305,7 @@ namespace ConfigR.Tests
             Assert.DoesNotContain("Add period", screen);
         }
 
-        /// <summary>J48-J50 checks: an entry outside its range is clamped to it; in °F the value is stored in °C.</summary>
+        /// <summary>An entry outside its range is clamped to it; in °F the value is stored in °C.</summary>
         [Theory]
         [InlineData(null, "Maximum Temperature", "15", "1006", "07001200")]
         [InlineData(null, "Minimum Temperature", "25", "1006", "12001E00")]
@@ -324,7 +324,7 @@ namespace ConfigR.Tests
             Assert.Equal(stored, Stored(app, Al1001, key, stored));
         }
 
-        /// <summary>J43 branch: closing with unsaved changes asks first; Discard leaves the heater as it was.</summary>
+        /// <summary>Closing with unsaved changes asks first; Discard leaves the heater as it was.</summary>
         [Fact]
         public void UnsavedScheduleIsDiscarded()
         {
@@ -338,7 +338,7 @@ namespace ConfigR.Tests
             Assert.Equal("0103000700091E1600091E091E1500091E091E1500091E091E150000000000", Stored(app, Al1001, "1002-3-0"));
         }
 
-        /// <summary>J53 branch: with the PIN lock on, factory reset is refused and nothing is written.</summary>
+        /// <summary>With the PIN lock on, factory reset is refused and nothing is written.</summary>
         [Fact]
         public void FactoryResetRefusedWhilePinLocked()
         {

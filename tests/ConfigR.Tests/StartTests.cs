@@ -4,7 +4,7 @@ namespace ConfigR.Tests
 {
     public class StartTests
     {
-        /// <summary>J01: with no user signed in before, the app starts through its loading page to the login page.</summary>
+        /// <summary>With no user signed in before, the app starts through its loading page to the login page.</summary>
         [Fact]
         public void StartWithoutUserShowsLogin()
         {
@@ -15,7 +15,7 @@ namespace ConfigR.Tests
             Assert.Contains("SIGN IN", screen);
         }
 
-        /// <summary>J02: a seed user signs in on the browser page, sees the intro cards, then the main tabs.</summary>
+        /// <summary>A seed user signs in on the browser page, sees the intro cards, then the main tabs.</summary>
         [Fact]
         public void SignInReachesMainTabs()
         {
