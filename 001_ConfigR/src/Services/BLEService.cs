@@ -319,9 +319,9 @@ namespace ConfigR.Services
                                 });
                             }
                         }
-                        catch (Exception dif)
+                        catch (Exception ex)
                         {
-                            Logger.LogException(dif);
+                            Logger.LogException(ex);
                         }
                     }
 

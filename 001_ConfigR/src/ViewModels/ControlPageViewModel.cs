@@ -126,11 +126,11 @@ namespace ConfigR.ViewModels
                 // connect page returns, the action is found here rather than at the top level.
                 if (parameters.ContainsKey("paramsToPassOn"))
                 {
-                    var ptpo = (INavigationParameters)parameters["paramsToPassOn"];
-                    if (ptpo != null)
+                    var paramsToPassOn = (INavigationParameters)parameters["paramsToPassOn"];
+                    if (paramsToPassOn != null)
                     {
-                        if (ptpo.ContainsKey("selectedContextItem"))
-                            selectedContextItem = ptpo.GetValue<eDialogItems>("selectedContextItem");
+                        if (paramsToPassOn.ContainsKey("selectedContextItem"))
+                            selectedContextItem = paramsToPassOn.GetValue<eDialogItems>("selectedContextItem");
                     }
                 }
 
@@ -187,9 +187,9 @@ namespace ConfigR.ViewModels
                 {
                     try
                     {
-                        var connected = parameters.GetValue<bool>("firmwareUpdate");
+                        var firmwareUpdateRequested = parameters.GetValue<bool>("firmwareUpdate");
 
-                        if (connected)
+                        if (firmwareUpdateRequested)
                             ExecuteNewFirmwareCommand(null);
                     }
                     finally

@@ -20,10 +20,10 @@ namespace ConfigR.Views
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            var parent = this.BindingContext as AddProfileNamePageViewModel;
-            if (parent is object)
+            var viewModel = this.BindingContext as AddProfileNamePageViewModel;
+            if (viewModel is object)
             {
-                parent.CloseCommand.Execute(null);
+                viewModel.CloseCommand.Execute(null);
             }
 
             return true;

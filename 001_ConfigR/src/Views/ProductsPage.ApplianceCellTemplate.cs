@@ -8,7 +8,7 @@ namespace ConfigR.Views {
 
     public partial class ProductsPage : ContentPage {
 
-        private sealed partial class ad {
+        private sealed partial class ApplianceCellTemplate {
             internal ProductsPage root;
             internal object[] parentValues;
 

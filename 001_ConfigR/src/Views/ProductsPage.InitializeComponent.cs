@@ -208,7 +208,7 @@ namespace ConfigR.Views
 
             appliancesList.GroupHeaderTemplate = CreateGroupHeaderTemplate();
 
-            var applianceLoader = new ad { root = this };
+            var applianceLoader = new ApplianceCellTemplate { root = this };
             var applianceTemplate = new DataTemplate(applianceLoader.LoadDataTemplate);
             applianceLoader.parentValues = new object[] { applianceTemplate, appliancesList, listGrid, refreshView, contentGrid, mainStack, rootGrid, this };
             appliancesList.ItemTemplate = applianceTemplate;

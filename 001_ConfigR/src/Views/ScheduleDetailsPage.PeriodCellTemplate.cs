@@ -13,7 +13,7 @@ namespace ConfigR.Views {
     
     
     public partial class ScheduleDetailsPage : global::Xamarin.Forms.ContentPage {
-        private sealed partial class ai {
+        private sealed partial class PeriodCellTemplate {
             internal object[] parentValues;
 
             /// <summary>

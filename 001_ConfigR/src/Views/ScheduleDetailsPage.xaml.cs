@@ -17,7 +17,7 @@ namespace ConfigR.Views
         public ScheduleDetailsPage()
         {
             InitializeComponent();
-            lstPeriods.ItemTemplate = new DataTemplate(new ai { parentValues = new object[] { this } }.LoadDataTemplate);
+            lstPeriods.ItemTemplate = new DataTemplate(new PeriodCellTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
         }
 
         void LstPeriods_ItemSelected(System.Object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
