@@ -413,7 +413,7 @@ namespace ConfigR.ViewModels
                                             "emailAddress", apiResult.EmailAddress
                                         },
                                         {
-                                            "isWallController", !apiResult.ApplianceDetails.IsWallController
+                                            "isHeater", !apiResult.ApplianceDetails.IsWallController
                                         }
                                     };
 

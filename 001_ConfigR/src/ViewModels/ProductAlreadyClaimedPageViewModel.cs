@@ -77,14 +77,14 @@ namespace ConfigR.ViewModels
             try
             {
                 // "heaterId" is the only key checked. If it is present, "emailAddress" and
-                // "isWallController" are read too; when it is absent, all three fields keep their
+                // "isHeater" are read too; when it is absent, all three fields keep their
                 // defaults and the request button stays hidden.
                 if (parameters.ContainsKey("heaterId"))
                 {
                     _heaterId = parameters.GetValue<string>("heaterId"); ;
                     _emailAddress = parameters.GetValue<string>("emailAddress");
-                    // Only wall controllers show the request-ownership option.
-                    ShowRequestOwnership = parameters.GetValue<bool>("isWallController");
+                    // Only heaters show the request-ownership option.
+                    ShowRequestOwnership = parameters.GetValue<bool>("isHeater");
                 }
             }
             catch (Exception ex)
