@@ -460,12 +460,11 @@ namespace ConfigR.ViewModels
                     // The whole diagnostic list comes in from the caller. Each field shown on this
                     // page is looked up in it by parameter type.
                     _diagnosticParameters = parameters.GetValue<List<BluetoothParameter>>("diagnosticParameters");
-                    // If no TemperatureUnitParameter is in the list, the unit falls back to enum
-                    // value 0.
+                    // If no TemperatureUnitParameter is in the list, the unit falls back to Celsius.
                     var tempUnitParameter = _diagnosticParameters.OfType<TemperatureUnitParameter>().FirstOrDefault();
                     // This writes App.TemperatureUnit, so the unit changes for the whole app, not
                     // just this page.
-                    App.TemperatureUnit = (ETemperatureUnit)(tempUnitParameter != null ? (int)tempUnitParameter.TemperatureUnit : 0);
+                    App.TemperatureUnit = tempUnitParameter != null ? tempUnitParameter.TemperatureUnit : ETemperatureUnit.Celsius;
 
                     // Any unit other than Fahrenheit is labelled as Celsius.
                     TempUnit = App.TemperatureUnit == ETemperatureUnit.Fahrenheit ? "°F" : "°C";

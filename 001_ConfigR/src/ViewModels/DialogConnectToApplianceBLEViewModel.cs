@@ -119,12 +119,12 @@ namespace ConfigR.ViewModels
                 {
                     // If "mode" is missing, the mode stays at the enum's default value. In the
                     // same way, "firmware" defaults to false.
-                    _mode = (EConnectToApplianceMode)parameters.GetValue<EConnectToApplianceMode>("mode");
+                    _mode = parameters.GetValue<EConnectToApplianceMode>("mode");
                 }
 
                 if (parameters.ContainsKey("firmware"))
                 {
-                    _firmware = (bool)parameters.GetValue<bool>("firmware");
+                    _firmware = parameters.GetValue<bool>("firmware");
                 }
 
                 // Wall controllers are paired without an RTC write. BleAdapter_DeviceDiscovered

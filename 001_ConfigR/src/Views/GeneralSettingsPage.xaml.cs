@@ -61,7 +61,7 @@ namespace ConfigR.Views
             bool enabled = e.Value;
             // A null parameter makes the lifted comparison false, so the command still runs. A
             // toggle that already matches the device state is not sent again.
-            if (BindingContext is GeneralSettingsPageViewModel viewModel && (bool)(viewModel.SetbackParameter?.IsActive == enabled) == false)
+            if (BindingContext is GeneralSettingsPageViewModel viewModel && (viewModel.SetbackParameter?.IsActive == enabled) == false)
             {
                 viewModel.ToggleSetbackCommand?.Execute(enabled);
             }
@@ -72,7 +72,7 @@ namespace ConfigR.Views
             bool enabled = e.Value;
             // As with setback, the command runs only when the switch differs from the parameter
             // state or the parameter is null.
-            if (BindingContext is GeneralSettingsPageViewModel viewModel && (bool)(viewModel.OpenWindowDetectionParameter?.IsActive == enabled) == false)
+            if (BindingContext is GeneralSettingsPageViewModel viewModel && (viewModel.OpenWindowDetectionParameter?.IsActive == enabled) == false)
             {
                 viewModel.ToggleOpenWindowCommand?.Execute(enabled);
             }
@@ -81,7 +81,7 @@ namespace ConfigR.Views
         private void AdaptiveStart_Toggled(object sender, ToggledEventArgs e)
         {
             bool enabled = e.Value;
-            if (BindingContext is GeneralSettingsPageViewModel viewModel && (bool)(viewModel.AdaptiveStartParameter?.IsActive == enabled) == false)
+            if (BindingContext is GeneralSettingsPageViewModel viewModel && (viewModel.AdaptiveStartParameter?.IsActive == enabled) == false)
             {
                 viewModel.ToggleAdaptiveStartCommand?.Execute(enabled);
             }
@@ -90,7 +90,7 @@ namespace ConfigR.Views
         private void RfComms_Toggled(object sender, ToggledEventArgs e)
         {
             bool enabled = e.Value;
-            if (BindingContext is GeneralSettingsPageViewModel viewModel && (bool)(viewModel.RfCommsParameter?.IsActive == enabled) == false)
+            if (BindingContext is GeneralSettingsPageViewModel viewModel && (viewModel.RfCommsParameter?.IsActive == enabled) == false)
             {
                 viewModel.ToggleRfCommsCommand?.Execute(enabled);
             }
@@ -99,7 +99,7 @@ namespace ConfigR.Views
         private void Sound_Toggled(object sender, ToggledEventArgs e)
         {
             bool enabled = e.Value;
-            if (BindingContext is GeneralSettingsPageViewModel viewModel && (bool)(viewModel.SoundParameter?.IsActive == enabled) == false)
+            if (BindingContext is GeneralSettingsPageViewModel viewModel && (viewModel.SoundParameter?.IsActive == enabled) == false)
             {
                 viewModel.ToggleSoundCommand?.Execute(enabled);
             }

@@ -6,7 +6,7 @@ namespace ConfigR.Common.Constants
         /// Fahrenheit is 0 here, while ETemperatureUnit has Celsius as 0; do not cast between the
         /// two.
         /// </summary>
-        Fahrenheit = (byte)0x00,
-        Celsius = (byte)0x01
+        Fahrenheit = 0x00,
+        Celsius = 0x01
     }
 }
