@@ -516,11 +516,10 @@ namespace ConfigR.Services
                                 // ReadTimerModeDetails.
                                 case "00001002-0000-1000-8000-00805F9B34FB":
                                     var heatingModeParameter = item as ScheduleAndSetTemperatureParameter;
-                                    var scheduleAndSetTemperatureParameter = heatingModeParameter;
 
-                                    scheduleAndSetTemperatureParameter.HomeAllDayTimer = await ReadTimerModeDetails(EHeatingModeParamTimerMode.HomeAllDay);
-                                    scheduleAndSetTemperatureParameter.OutAllDayTimer = await ReadTimerModeDetails(EHeatingModeParamTimerMode.OutAllDay);
-                                    scheduleAndSetTemperatureParameter.UserTimer = await ReadTimerModeDetails(EHeatingModeParamTimerMode.UserTimer);
+                                    heatingModeParameter.HomeAllDayTimer = await ReadTimerModeDetails(EHeatingModeParamTimerMode.HomeAllDay);
+                                    heatingModeParameter.OutAllDayTimer = await ReadTimerModeDetails(EHeatingModeParamTimerMode.OutAllDay);
+                                    heatingModeParameter.UserTimer = await ReadTimerModeDetails(EHeatingModeParamTimerMode.UserTimer);
 
                                     bluetoothParameters.Add(heatingModeParameter);
                                     break;

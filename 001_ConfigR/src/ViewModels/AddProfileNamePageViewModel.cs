@@ -220,8 +220,7 @@ namespace ConfigR.ViewModels
 
                             var dialogParameters = new NavigationParameters();
                             dialogParameters.Add("commonDialogConfig", commonDialogConfig);
-                            var commonDialogParam = dialogParameters;
-                            await NavigationService.NavigateAsync("CommonDialog", commonDialogParam);
+                            await NavigationService.NavigateAsync("CommonDialog", dialogParameters);
                         }
                         else
                         {
@@ -263,8 +262,7 @@ namespace ConfigR.ViewModels
 
                         var dialogParameters = new NavigationParameters();
                         dialogParameters.Add("commonDialogConfig", commonDialogConfig);
-                        var commonDialogParam = dialogParameters;
-                        await NavigationService.NavigateAsync("CommonDialog", commonDialogParam);
+                        await NavigationService.NavigateAsync("CommonDialog", dialogParameters);
                     }
                 }
                 catch (Exception ex)
@@ -333,8 +331,7 @@ namespace ConfigR.ViewModels
                         };
                         var dialogParameters = new NavigationParameters();
                         dialogParameters.Add("commonDialogConfig", commonDialogConfig);
-                        var commonDialogParam = dialogParameters;
-                        await NavigationService.NavigateAsync("CommonDialog", commonDialogParam);
+                        await NavigationService.NavigateAsync("CommonDialog", dialogParameters);
                     }
                 }
                 finally

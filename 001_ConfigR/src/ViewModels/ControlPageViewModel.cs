@@ -481,12 +481,11 @@ namespace ConfigR.ViewModels
             {
                 if (Preferences.Get($"ShowApplianceInfoCards{App.CurrentUserId}", true))
                 {
-                    var p = new NavigationParameters
+                    var param = new NavigationParameters
                     {
                         {"cardsList", InfoCardLists.AddProductCards},
                         {"pageTitle", LanguageResources.BeforeStarting}
                     };
-                    var param = p;
                     await NavigationService.NavigateAsync("AddProductScanPage/InfoCardPage", param);
                     Preferences.Set($"ShowApplianceInfoCards{App.CurrentUserId}", false);
                 }

@@ -188,9 +188,7 @@ namespace ConfigR.ViewModels
 
                             // Hide the status bar so the auth dialog is 
                             DependencyService.Get<IStatusBarStyleManager>().HideStatusBar();
-                            var result = await _authenticationService.SignInAsync();
-
-                            UserContext userContext = result;
+                            UserContext userContext = await _authenticationService.SignInAsync();
                             Logger.LogEvent($"Sign in complete", "ExecuteUserSignInSignUpCommand", typeof(LoginSignupPageViewModel).ToString());
 
                             DependencyService.Get<IStatusBarStyleManager>().ShowStatusBar();

@@ -359,11 +359,10 @@ namespace ConfigR.ViewModels
                                     }
                                 }
                             };
-                            NavigationParameters d = new NavigationParameters
+                            NavigationParameters commonDialogParam = new NavigationParameters
                             {
                                 { "commonDialogConfig", commonDialogConfig }
                             };
-                            INavigationParameters commonDialogParam = d;
                             await NavigationService.NavigateAsync("CommonDialog", commonDialogParam);
                         }
                         else
@@ -403,11 +402,10 @@ namespace ConfigR.ViewModels
                 }
 
                 config.ContextItems = items;
-                NavigationParameters b = new NavigationParameters()
+                NavigationParameters contextParam = new NavigationParameters()
                 {
                     { "config", config }
                 };
-                INavigationParameters contextParam = b;
                 await NavigationService.NavigateAsync("CommonContextDialog", contextParam);
             }
             catch (Exception exc)

@@ -240,12 +240,11 @@ namespace ConfigR.ViewModels
 
                     config.ContextItems = items;
 
-                    var validate = new NavigationParameters
+                    var overrideContextParam = new NavigationParameters
                     {
                         { "config", config },
                     };
 
-                    INavigationParameters overrideContextParam = validate;
                     await NavigationService.NavigateAsync(nameof(CommonContextDialog), overrideContextParam);
                 }
                 catch (Exception ex)
@@ -405,12 +404,11 @@ namespace ConfigR.ViewModels
 
                     config.ContextItems = timeItems;
 
-                    var validate = new NavigationParameters
+                    var contextParam = new NavigationParameters
                     {
                         { "config", config },
                     };
 
-                    INavigationParameters contextParam = validate;
                     await NavigationService.NavigateAsync(nameof(CommonContextDialog), contextParam);
                 }
                 catch (Exception ex)
@@ -636,8 +634,7 @@ namespace ConfigR.ViewModels
                     { "config", overrideConfig },
                 };
 
-                INavigationParameters overrideContextParam = overrideContextParams;
-                await NavigationService.NavigateAsync(nameof(CommonContextDialog), overrideContextParam);
+                await NavigationService.NavigateAsync(nameof(CommonContextDialog), overrideContextParams);
             }
             else
             {
@@ -667,8 +664,7 @@ namespace ConfigR.ViewModels
                     { "config", overrideConfig },
                 };
 
-                INavigationParameters overrideContextParam = overrideContextParams;
-                await NavigationService.NavigateAsync(nameof(CommonContextDialog), overrideContextParam);
+                await NavigationService.NavigateAsync(nameof(CommonContextDialog), overrideContextParams);
             }
         }
 
@@ -780,8 +776,7 @@ namespace ConfigR.ViewModels
                 { "commonDialogConfig", commonDialogConfig }
             };
 
-            INavigationParameters commonDialogParam = param;
-            await NavigationService.NavigateAsync(nameof(CommonDialog), commonDialogParam);
+            await NavigationService.NavigateAsync(nameof(CommonDialog), param);
         }
         #endregion
     }

@@ -402,15 +402,13 @@ namespace ConfigR.ViewModels
 
                                 commonDialogConfig.Buttons = buttons;
 
-                                var s = new NavigationParameters
+                                var commonDialogParam = new NavigationParameters
                                 {
                                     {
                                         "commonDialogConfig",
                                         commonDialogConfig
                                     }
                                 };
-
-                                INavigationParameters commonDialogParam = s;
 
                                 await NavigationService.NavigateAsync("CommonDialog", commonDialogParam);
                             },
@@ -440,8 +438,7 @@ namespace ConfigR.ViewModels
                         }
                     };
 
-                    INavigationParameters contextParam = param;
-                    await NavigationService.NavigateAsync("CommonContextDialog", contextParam);
+                    await NavigationService.NavigateAsync("CommonContextDialog", param);
                 }
                 catch (Exception ex)
                 {

@@ -223,8 +223,7 @@ namespace ConfigR.ViewModels
 
                         Logger.LogEvent($"Calling API to delete profiles.  ApplianceIds: {string.Join(",", selectedProfiles)}", System.Reflection.MethodInfo.GetCurrentMethod());
 
-                        var result = await _apiService.RemoveToolkitProfiles(selectedProfiles);
-                        var apiResult = result;
+                        var apiResult = await _apiService.RemoveToolkitProfiles(selectedProfiles);
                         if (apiResult == false) throw new Exception("apiResult came back from api as false");
 
                         Logger.LogEvent($"API returned successfully.  Profiles deleted: {string.Join(",", selectedProfiles)}", System.Reflection.MethodInfo.GetCurrentMethod());
@@ -473,8 +472,7 @@ namespace ConfigR.ViewModels
                                                 }
                                         };
                                     var configParameters = new NavigationParameters { { "config", config } };
-                                    var contextParam = configParameters;
-                                    await NavigationService.NavigateAsync("CommonContextDialog", contextParam);
+                                    await NavigationService.NavigateAsync("CommonContextDialog", configParameters);
                                 }
                             }
 

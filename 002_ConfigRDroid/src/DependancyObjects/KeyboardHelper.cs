@@ -23,12 +23,11 @@ namespace ConfigR.Droid.DependancyObjects
                 var inputMethodManager = appActivity.GetSystemService(Context.InputMethodService) as InputMethodManager;
                 if (inputMethodManager != null && appActivity != null)
                 {
-                    var activity = appActivity;
                     // CurrentFocus is null when no view has focus, so a null token may be passed
                     // on.
-                    var windowToken = activity.CurrentFocus?.WindowToken;
+                    var windowToken = appActivity.CurrentFocus?.WindowToken;
                     inputMethodManager.HideSoftInputFromWindow(windowToken, HideSoftInputFlags.None);
-                    activity.Window.DecorView.ClearFocus();
+                    appActivity.Window.DecorView.ClearFocus();
                 }
             }
             catch (System.Exception ex)
