@@ -60,7 +60,7 @@ namespace ConfigR
 
                     // IsActive values 0 and 2, or no database record, are treated as blocked or
                     // deleted.
-                    if (user?.IsActive == 0 || user?.IsActive == 2 ||
+                    if (user?.IsActive == (int)Common.Constants.EUserStatus.Blocked || user?.IsActive == (int)Common.Constants.EUserStatus.Deleted ||
                         user.NoDbRecord)
                     {
                         Logger.LogEvent("User is Blocked or Deleted - signing out", "CheckUserStatus", typeof(App).ToString());

@@ -610,10 +610,10 @@ namespace ConfigR.ViewModels
                 {
                     // Result code 3 ends silently: nothing is shown, nothing is cached and no
                     // navigation happens.
-                    case 3:
+                    case (int)EAddApplianceResult.VerificationFailed:
                         break;
 
-                    case 1:
+                    case (int)EAddApplianceResult.Successful:
 
                         Logger.LogEvent("Appliance added ok. ApplianceId: HeaterId: " + _addApplianceRequest.HeaterId + " WallControllerId: " + _addApplianceRequest.WallControllerId, nameof(SaveAppliance), typeof(AddProductNamePageViewModel).ToString());
                         //Remove the old one and add the new one to local cache

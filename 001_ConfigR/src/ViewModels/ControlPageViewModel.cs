@@ -1309,7 +1309,7 @@ namespace ConfigR.ViewModels
                         var errorStatus = await _bleService.CheckErrorStatus(Appliance);
                         // A fault code of 0 means no fault. A non-zero code that is not in the
                         // known fault list also leaves ProductHasError false.
-                        if (errorStatus != null && errorStatus.FaultCode != 0)
+                        if (errorStatus != null && errorStatus.FaultCode != EFaultCodeIds.FAULT_CODE_NO_ERROR)
                         {
                             productFault = _productFaults.AllProductFaults.FirstOrDefault(x => x.Id == errorStatus.FaultCode);
                             productHasError = productFault != null;

@@ -387,9 +387,9 @@ namespace ConfigR.ViewModels
                 {
                     // Result code 3 falls through with no navigation and no dialog; only the
                     // progress dialog is closed by the finally block.
-                    case 3:
+                    case (int)EAddApplianceResult.VerificationFailed:
                         break;
-                    case 1:
+                    case (int)EAddApplianceResult.Successful:
                         Logger.LogEvent($"Appliance added ok. ApplianceId: HeaterId: {_addApplianceRequest.HeaterId} WallControllerId: {_addApplianceRequest.WallControllerId}", nameof(SaveAppliance), typeof(LinkProductBLEViewModel).ToString());
                         // Drops any cached entry for the same heater before adding the returned
                         // details, so the cache keeps at most one entry per HeaterId. If none

@@ -206,7 +206,7 @@ namespace ConfigR.ViewModels
                             switch (user.IsActive)
                             {
                                 // Active
-                                case 1:
+                                case (int)EUserStatus.Active:
                                     if (user.TermsAccepted)
                                     {
                                         await DoNavigation();
@@ -219,7 +219,7 @@ namespace ConfigR.ViewModels
                                     break;
 
                                 // Account not active
-                                case 0:
+                                case (int)EUserStatus.Blocked:
 
                                     var multiContent = CommonDialogContentTypes.GetMultiParagrah();
                                     multiContent.TextCollection.Add(new Paragraph { Text = LanguageResources.AccountBlockedDetail });

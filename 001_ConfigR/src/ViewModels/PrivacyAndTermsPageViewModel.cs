@@ -110,11 +110,11 @@ namespace ConfigR.ViewModels
 
                     switch (result)
                     {
-                        case 0:
-                        case 2:
+                        case (int)EDeleteAccountResult.Successfull:
+                        case (int)EDeleteAccountResult.DeleteFromDBFailedButB2CRemoved:
                             SignOut();
                             break;
-                        case 1:
+                        case (int)EDeleteAccountResult.DeleteFromB2CFailed:
                             throw new Exception("Could not delete B2C record");
                     }
 

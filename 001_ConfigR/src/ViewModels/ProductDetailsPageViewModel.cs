@@ -876,7 +876,7 @@ namespace ConfigR.ViewModels
                     // A FaultCode of 0, or a null result, means no fault. A nonzero code that is
                     // not in AllProductFaults leaves ProductFault null, so ProductHasError is
                     // false.
-                    if (errorStatusParameter != null && errorStatusParameter.FaultCode != 0)
+                    if (errorStatusParameter != null && errorStatusParameter.FaultCode != EFaultCodeIds.FAULT_CODE_NO_ERROR)
                     {
                         ProductFault = _productFaults.AllProductFaults.FirstOrDefault(x => x.Id == errorStatusParameter.FaultCode);
                         ProductHasError = ProductFault != null;

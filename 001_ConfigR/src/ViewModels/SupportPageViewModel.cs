@@ -230,7 +230,7 @@ namespace ConfigR.ViewModels
             {
                 // get the most recent error
                 ErrorStatusParameter errorStatus = await _bleService.CheckErrorStatus(Appliance);
-                if (errorStatus != null && errorStatus.FaultCode != 0)
+                if (errorStatus != null && errorStatus.FaultCode != EFaultCodeIds.FAULT_CODE_NO_ERROR)
                 {
                     // An unknown code yields null from the fault table, which leaves
                     // ProductHasError false, so an unlisted code is shown as no error.

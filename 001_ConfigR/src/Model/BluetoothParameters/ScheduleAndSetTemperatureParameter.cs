@@ -86,13 +86,13 @@ namespace ConfigR.Model.BluetoothParameters
                     // and 3 is the user timer. Blocks with any other value are skipped.
                     switch (details[1])
                     {
-                        case 1:
+                        case (byte)EHeatingModeParamTimerMode.OutAllDay:
                             OutAllDayTimer.SetObjectFromBytes(details);
                             break;
-                        case 2:
+                        case (byte)EHeatingModeParamTimerMode.HomeAllDay:
                             HomeAllDayTimer.SetObjectFromBytes(details);
                             break;
-                        case 3:
+                        case (byte)EHeatingModeParamTimerMode.UserTimer:
                             UserTimer.SetObjectFromBytes(details);
                             break;
                     }

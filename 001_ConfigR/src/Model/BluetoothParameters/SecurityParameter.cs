@@ -34,7 +34,7 @@ namespace ConfigR.Model.BluetoothParameters
 
         public bool GetToggleStatus()
         {
-            return Status != 0;
+            return Status != ESecurityStatus.NoSecurity;
         }
     }
 }

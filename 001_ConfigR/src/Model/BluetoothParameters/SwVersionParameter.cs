@@ -1,3 +1,4 @@
+using ConfigR.Common.Constants;
 using MobileControls.Common.Base;
 using MobileControls.Common.Utils;
 using System.Linq;
@@ -158,15 +159,15 @@ namespace ConfigR.Model.BluetoothParameters
                 // other id only updates ComponentId.
                 switch (ComponentId)
                 {
-                    case 0: //Appliance Controller
+                    case (short)ESwVersionComponent.CC: //Appliance Controller
                         CcMain = (short)data[1];
                         CcSub = (short)data[2];
                         break;
-                    case 1: //UI
+                    case (short)ESwVersionComponent.UI: //UI
                         UiMain = (short)data[1];
                         UiSub = (short)data[2];
                         break;
-                    case 2: //Rf
+                    case (short)ESwVersionComponent.RF: //Rf
                         RfMain = (short)data[1];
                         RfSub = (short)data[2];
                         break;
@@ -183,15 +184,15 @@ namespace ConfigR.Model.BluetoothParameters
             // For an unknown ComponentId the two version bytes stay as single zero bytes.
             switch (ComponentId)
             {
-                case 0: //Appliance Controller
+                case (short)ESwVersionComponent.CC: //Appliance Controller
                     first = ByteArrayHelper.GetBytesConfigR(CcMain);
                     second = ByteArrayHelper.GetBytesConfigR(CcSub);
                     break;
-                case 1: //UI
+                case (short)ESwVersionComponent.UI: //UI
                     first = ByteArrayHelper.GetBytesConfigR(UiMain);
                     second = ByteArrayHelper.GetBytesConfigR(UiSub);
                     break;
-                case 2: //Rf
+                case (short)ESwVersionComponent.RF: //Rf
                     first = ByteArrayHelper.GetBytesConfigR(RfMain);
                     second = ByteArrayHelper.GetBytesConfigR(RfSub);
                     break;
