@@ -95,8 +95,8 @@ namespace ConfigR.Model
         /// </summary>
         public byte[] GetBytesFromObject()
         {
-            byte[] day0 = new byte[1] { 0x00 };
-            byte[] day2 = new byte[1] { 21 };
+            byte[] zeroByte = new byte[1] { 0x00 };
+            byte[] fillerTemperature = new byte[1] { 21 };
 
             // Filler for a day with no periods: zero times and temperature 21.
             byte[] dayOff = new byte[6] { 0, 0, 0, 0, 21, 0 };
@@ -104,7 +104,7 @@ namespace ConfigR.Model
             byte[] paramType = ByteArrayHelper.GetBytes((byte)TimerMode);
             byte[] weekday = ByteArrayHelper.GetBytes((byte)Day);
 
-            var bytes = day0.Concat(paramType).Concat(weekday);
+            var bytes = zeroByte.Concat(paramType).Concat(weekday);
 
             // Sorted first so the trailing filler slots use the latest end time.
             Periods = Periods.OrderBy(x => x.StartTime).ToList();
@@ -116,7 +116,7 @@ namespace ConfigR.Model
                     bytes = bytes.Concat(ByteArrayHelper.GetBytes(Periods[i].StartTime))
                         .Concat(ByteArrayHelper.GetBytes(Periods[i].EndTime))
                         .Concat(ByteArrayHelper.GetBytesConfigR(Periods[i].Temperature))
-                        .Concat(day0);
+                        .Concat(zeroByte);
                 }
                 else
                 {
@@ -131,13 +131,13 @@ namespace ConfigR.Model
                         // again. Example: a period ending at 22:00 leaves 22:00-22:00 fillers.
                         bytes = bytes.Concat(ByteArrayHelper.GetBytes(Periods[Periods.Count - 1].EndTime))
                         .Concat(ByteArrayHelper.GetBytes(Periods[Periods.Count - 1].EndTime))
-                        .Concat(day2)
-                        .Concat(day0);
+                        .Concat(fillerTemperature)
+                        .Concat(zeroByte);
                     }
                 }
             }
 
-            bytes = bytes.Concat(day0).Concat(day0).Concat(day0).Concat(day0);
+            bytes = bytes.Concat(zeroByte).Concat(zeroByte).Concat(zeroByte).Concat(zeroByte);
 
             return bytes.ToArray();
         }
