@@ -97,8 +97,10 @@ namespace ConfigR.Tests
             var until = DateTime.UtcNow.AddSeconds(seconds);
             while (DateTime.UtcNow < until)
             {
+                // Printed text is read before the screen, so a screen that shows the text is never older than it.
+                var printed = Output.Substring(_mark);
                 var screen = Screen;
-                if (screen.Contains(text) || Output.Substring(_mark).Contains(text))
+                if (screen.Contains(text) || printed.Contains(text))
                 {
                     return screen;
                 }
