@@ -188,38 +188,14 @@ namespace ConfigR.ViewModels
                                     ButtonText = LanguageResources.SaveChanges,
                                     IsBold = true,
                                     TextColor = Color.FromHex("#0098D6"),
-                                    ButtonAction = new Func<Task>(async () =>
+                                    ButtonAction = new Func<Task>(() =>
                                     {
-                                        try
-                                        {
-                                            Logger.LogEvent("User has confirmed they want to save changes.  Appliance Id: " + Appliance?.ApplianceId, nameof(OnNavigatedTo), nameof(AddProductNamePageViewModel));
+                                        Logger.LogEvent("User has confirmed they want to save changes.  Appliance Id: " + Appliance?.ApplianceId, nameof(OnNavigatedTo), nameof(AddProductNamePageViewModel));
 
-                                            // Any failure while saving from the dialog is reported
-                                            // here; it does not reach the command's catch, which
-                                            // has already run.
-                                            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
-                                            {
-                                                await ShowSimpleDialogMessage(_dialogMessages.NoInternet);
-                                                return;
-                                            }
-
-                                            if (!Appliance.ValidateProperty(nameof(Appliance.FriendlyName)))
-                                            {
-                                                return;
-                                            }
-
-                                            if (await DoesNameAlreadyExist(true))
-                                            {
-                                                await ShowSimpleDialogMessage(_dialogMessages.ApplianceNameAlreadyExists);
-                                                return;
-                                            }
-
-                                            await RenameProduct();
-                                        }
-                                        catch (Exception ex)
-                                        {
-                                            HandleError(ex, nameof(RenameProduct), nameof(AddProductNamePageViewModel), _dialogMessages.RenameAppliance_ErrorOccurredRenamingAppliance);
-                                        }
+                                        // Saving takes Save Name's path: its internet, name and
+                                        // duplicate checks, and its error dialog.
+                                        ExecuteNextCommand(null);
+                                        return Task.CompletedTask;
                                     })
                                 }
                             };
