@@ -147,7 +147,9 @@ static class Tokens
         {
             Directory.CreateDirectory(dir);
             using var rsa = RSA.Create(2048);
-            var req = new CertificateRequest("CN=localhost", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            // Its own subject: chain building looks roots up by subject, and a machine's CN=localhost
+            // certificate (Debian's snakeoil) in the system store would hide one named localhost.
+            var req = new CertificateRequest("CN=ConfigR server stand-in", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             var san = new SubjectAlternativeNameBuilder();
             san.AddDnsName("localhost");
             san.AddIpAddress(IPAddress.Loopback);
