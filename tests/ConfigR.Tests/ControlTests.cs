@@ -200,7 +200,7 @@ namespace ConfigR.Tests
             Assert.Equal(temperature, app.HeaterValue(LivingRoom, "1023"));
         }
 
-        /// <summary>In Manual the user types a new temperature and saves it.</summary>
+        /// <summary>In Manual the user types a new temperature, 24.7, and saves it as the nearest whole degree.</summary>
         [Fact]
         public void SetManualTemperature()
         {
@@ -210,8 +210,8 @@ namespace ConfigR.Tests
             app.Tap("Manual");
             app.WaitFor("Current Mode | Manual");
             app.Tap("Temperature |");
-            app.Type("] : 21", "25");
-            app.WaitFor("Slider: 25");
+            app.Type("] : 21", "24.7");
+            app.WaitFor("Slider: 24.7");
             app.Tap("<ic_done>");
             app.WaitFor("Temperature | 25");
             Assert.Equal("1900", app.HeaterValue(LivingRoom, "1023"));

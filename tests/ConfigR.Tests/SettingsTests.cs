@@ -31,13 +31,16 @@ namespace ConfigR.Tests
             Assert.Contains("07:00 - 09:30 | 22 | °C", screen);
         }
 
-        /// <summary>A period is added, its end changed and deleted again; nothing reaches the heater before saving.</summary>
+        /// <summary>
+        /// A period is added at a typed 21.7 °C (kept as the nearest whole degree), its end changed and deleted again;
+        /// nothing reaches the heater before saving.
+        /// </summary>
         [Fact]
         public void AddEditAndDeleteSchedulePeriod()
         {
             using var server = AppSession.StartServer();
             using var app = OpenSchedule();
-            AddPeriod(app, "07:00", "09:30", "22");
+            AddPeriod(app, "07:00", "09:30", "21.7");
             Assert.Contains("07:00 - 09:30 | 22 | °C", app.WaitFor("1 of 4 time periods"));
             app.Tap("07:00 - 09:30");
             SetTime(app, "End", "10:00");

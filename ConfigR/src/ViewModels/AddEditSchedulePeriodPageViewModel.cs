@@ -536,7 +536,7 @@ namespace ConfigR.ViewModels
                             {
                                 SelectedStartTime = SelectedStartTime,
                                 SelectedEndTime = SelectedEndTime,
-                                SelectedTemperature = (int)Value,
+                                SelectedTemperature = (int)Math.Round(Value, MidpointRounding.AwayFromZero),
                                 SelectedDay = _selectedDay,
                                 SchedulePeriodTimePopupMode = _schedulePeriodTimePopupMode,
                                 SelectedPeriod = _toolkitProfileSchedulePeriod,

@@ -184,10 +184,10 @@ namespace ConfigR.ViewModels
                 if (parameters.ContainsKey("setTemperatureMode") && parameters.ContainsKey("Value"))
                 {
                     var receivedSetTemperatureMode = parameters.GetValue<Constants.eSetTemperatureModes>("setTemperatureMode");
-                    // The setpoint page returns a double. Max and min are stored as short, so any
-                    // fraction is cut off, for example 21.7 becomes 21. The room offset keeps the
-                    // full double, because it moves in 0.1 steps.
-                    short receivedValue = (short)parameters.GetValue<double>("Value");
+                    // The setpoint page returns a double. Max and min are stored as short, so they
+                    // are rounded to the nearest whole degree, for example 21.7 becomes 22. The
+                    // room offset keeps the full double, because it moves in 0.1 steps.
+                    short receivedValue = (short)Math.Round(parameters.GetValue<double>("Value"), MidpointRounding.AwayFromZero);
                     var receivedValueDouble = parameters.GetValue<double>("Value");
 
                     switch (receivedSetTemperatureMode)

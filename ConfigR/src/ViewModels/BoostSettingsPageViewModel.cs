@@ -171,7 +171,7 @@ namespace ConfigR.ViewModels
                 base.OnNavigatedTo(parameters);
                 if (parameters.ContainsKey("Value") && parameters.ContainsKey("setTemperatureMode") &&
                     parameters.GetValue<eSetTemperatureModes>("setTemperatureMode") == eSetTemperatureModes.Boost)
-                    await WriteRunbackTemperature((short) parameters.GetValue<double>("Value"));
+                    await WriteRunbackTemperature((short)Math.Round(parameters.GetValue<double>("Value"), MidpointRounding.AwayFromZero));
                 // Server profiles never touch Bluetooth, so connection checks are skipped for
                 // them.
                 if (!_isServerProfile && _checkIfDeviceIsConnected) await CheckIfDeviceStillConnectedAndReconnectIfNeeded();

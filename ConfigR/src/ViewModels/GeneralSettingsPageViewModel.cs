@@ -234,10 +234,10 @@ namespace ConfigR.ViewModels
                     var temppageMode = parameters.GetValue<eSetTemperatureModes>("setTemperatureMode");
                     if (temppageMode == eSetTemperatureModes.Setback)
                     {
-                        // The page returns a double, but the parameter holds a short, so the cast
-                        // truncates toward zero: 18.9 becomes 18. It is written only when the
-                        // returning page reports Setback mode and both keys are present.
-                        var valueShort = (short)(parameters.GetValue<double>("Value"));
+                        // The page returns a double, but the parameter holds a short, so it is
+                        // rounded to the nearest whole degree: 18.9 becomes 19. It is written only
+                        // when the returning page reports Setback mode and both keys are present.
+                        var valueShort = (short)Math.Round(parameters.GetValue<double>("Value"), MidpointRounding.AwayFromZero);
                         await WriteSetbackTemperatue(valueShort);
                     }
                 }

@@ -262,9 +262,9 @@ namespace ConfigR.ViewModels
                 if (parameters.ContainsKey("setTemperatureMode") &&
                     parameters.ContainsKey("Value"))
                 {
-                    // The picker returns a double, and the cast to short truncates it. For
-                    // example, 21.7 becomes 21 before it is written.
-                    var value = (short)parameters.GetValue<double>("Value");
+                    // The picker returns a double, rounded to the nearest whole degree. For
+                    // example, 21.7 becomes 22 before it is written.
+                    var value = (short)Math.Round(parameters.GetValue<double>("Value"), MidpointRounding.AwayFromZero);
                     var mode = parameters.GetValue<eSetTemperatureModes>("setTemperatureMode");
                     var selectedDate = parameters.GetValue<DateTime>("selectedDateTime");
                     var selectedDuration = parameters.GetValue<ERunbackParamTime>("selectedDuration");
